@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using MIROLIX.IO;
+using MIROLIX.Helpers;
+
+namespace MIROLIX.Data
+{
+    /// <summary>
+    /// Carries the alert type and a result of any type.
+    /// </summary>
+    public class MIROLIX_Alert_EventArgs : EventArgs
+    {
+        private eMIROLIX_AlertType m_eEventType;
+        private object m_pResult;
+
+        public eMIROLIX_AlertType EventType
+        {
+            get { return m_eEventType; }
+        }
+        public object Result
+        {
+            get { return m_pResult; }
+        }
+
+        public MIROLIX_Alert_EventArgs(eMIROLIX_AlertType eType, object pResult)
+        {
+            m_eEventType = eType;
+            m_pResult = pResult;
+        }
+    }
+
+    public class MIROLIX_Alert_Mgr
+    {
+        public static String XML_ELE_ALERTS = "alerts";
+        public static String XML_ELE_ALERT = "alert";
+
+        private System.ComponentModel.BindingList<MIROLIX_Alert> m_aAlerts;
+        private MIROLIX_SyncProcess m_pProcess;
+
+        public System.ComponentModel.BindingList<MIROLIX_Alert> Alerts
+        {
+            get
+            {
+                if (m_aAlerts == null)
+                {
+                    m_aAlerts = new System.ComponentModel.BindingList<MIROLIX_Alert>();
+                }
+                return m_aAlerts;
+            }
+        }
+
+        public MIROLIX_Alert_Mgr(MIROLIX_SyncProcess pParent)
+        {
+            m_pProcess = pParent;
+        }
+        /// <summary>
+        /// Returns null without creating an alert when this manager has no process.
+        /// </summary>
+        public MIROLIX_Alert addAlert(eMIROLIX_AlertType eType)
+        {
+            if ( m_pProcess == null )
+            {
+                return null;
+            }
+            MIROLIX_Alert pAlert = new MIROLIX_Alert(m_pProcess);
+            pAlert.AlertType = eType;
+
+            if ( m_pProcess.DataSet_Source != null )
+            {
+                // Each call subscribes the process handler again, so adding three alerts makes one
+                // data set event reach handleDataSetEvent three times.
+                m_pProcess.DataSet_Source.AlertEvent += new MIROLIX_OnAlert(this.m_pProcess.handleDataSetEvent);
+            }
+
+            if (m_pProcess.DataSet_Dest != null)
+            {
+                m_pProcess.DataSet_Dest.AlertEvent += new MIROLIX_OnAlert(this.m_pProcess.handleDataSetEvent);
+            }
+
+            return addAlert(pAlert);
+        }
+
+        public MIROLIX_Alert addAlert(MIROLIX_Alert pAlert)
+        {
+            if (pAlert == null)
+            {
+                return null;
+            }
+
+            // The new ID is one more than the current count, so after a removal the next alert can
+            // repeat an ID still in use; with alerts 1, 2, 3 and 2 removed, the next gets 3.
+            pAlert.ID = Alerts.Count + 1;
+            Alerts.Add(pAlert);
+            return pAlert;
+        }
+
+        public void removeAlert(MIROLIX_Alert pAlert)
+        {
+            if (Alerts.Contains(pAlert))
+            {
+                Alerts.Remove(pAlert);
+            }
+        }
+
+        public void toXml(System.Xml.XmlWriter pXmlDest)
+        {
+        }
+
+        public void fromXml(System.Xml.XmlNode pNode)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A MIROLIX alert handles data and/or activity if 
+    /// the alert conditions are met
+    /// </summary>
+    public class MIROLIX_Alert
+    {
+        public static String XML_ATTRIB_ALERTID = "id";
+        public static String XML_ATTRIB_ALERTNAME = "name";
+        public static String XML_ATTRIB_ALERTTYPE = "type";
+        public static String XML_ATTRIB_CONDITION = "condition";
+        public static String XML_ATTRIB_PROCESSID = "processid";
+
+        private MIROLIX_SyncProcess m_pProcess;
+        private MIROLIX_DataSet m_pDataSet;
+        private eMIROLIX_AlertType m_eAlertType;
+        private string m_sAlertName = "(new alert)";
+        private object m_pCondition;
+        private int m_nId = -1;
+        private Type m_tAlertType;
+        public event MIROLIX_OnAlert OnAlert;
+
+        public int ID
+        {
+            get { return m_nId; }
+            set { m_nId = value; }
+        }
+
+        public String AlertName
+        {
+            get { return m_sAlertName; }
+            set { m_sAlertName = value; }
+        }
+
+        public object Condition
+        {
+            get { return m_pCondition; }
+            set { m_pCondition = value; }
+        }
+
+        public MIROLIX_DataSet DataSet
+        {
+            set { m_pDataSet = value; }
+        }
+
+        public eMIROLIX_AlertType AlertType
+        {
+            get { return m_eAlertType; }
+            set { m_eAlertType = value; }
+        }
+
+        public MIROLIX_Alert(MIROLIX_SyncProcess pParent)
+        {
+            m_pProcess = pParent;
+        }
+
+
+        /// <summary>
+        /// Passes an alert on to the source data set of the process
+        /// when the alert condition is met.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="eEventInfo"></param>
+        public void onAlert(object sender, MIROLIX_DataSet_EventArgs eEventInfo)
+        {
+            if ( m_pProcess == null )
+            {
+                return;
+            }
+
+            // The alert is passed on only when the condition holds, and always to the source data
+            // set, even for a destination event.
+            if (_evaluate(eEventInfo) == false)
+            {
+                return;
+            }
+
+            if (m_pProcess.DataSet_Source != null)
+            {
+                m_pProcess.DataSet_Source.onAlert(sender, eEventInfo);
+            }
+        }
+
+        /// <summary>
+        /// Compares an integer result of the event with the condition;
+        /// any other result passes.
+        /// </summary>
+        /// <param name="eEventInfo"></param>
+        /// <returns></returns>
+        private bool _evaluate(MIROLIX_DataSet_EventArgs eEventInfo  )
+        {
+            bool bRtn = true;
+
+            // Only an int result is compared; any other result, including null, passes. A
+            // condition that is neither int nor string also passes.
+            if (eEventInfo.Result is int)
+            {
+                if (Condition is int)
+                {
+                    if ((int)eEventInfo.Result != (int)Condition)
+                    {
+                        bRtn = false;
+                    }
+                }
+                else if (Condition is string)
+                {
+                    // Int32.Parse throws on a non-numeric condition string, and the exception
+                    // leaves onAlert uncaught.
+                    if ((int)eEventInfo.Result != Int32.Parse(Condition as string))
+                    {
+                        bRtn = false;
+                    }
+                }
+            }
+            return bRtn;
+        }
+
+        public  void toXml(System.Xml.XmlWriter pXmlDest)
+        {
+            if ( pXmlDest == null )
+            {
+                return;
+            }
+
+            pXmlDest.WriteStartElement(MIROLIX_Alert_Mgr.XML_ELE_ALERT);
+            pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_ALERTID, ID.ToString());
+            pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_ALERTNAME, AlertName);
+            // Condition is dereferenced here, so a null condition throws before the element is
+            // closed.
+            pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_CONDITION, Condition.ToString());
+            pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_ALERTTYPE, AlertType.ToString());
+
+            pXmlDest.WriteEndElement();
+        }
+
+        public void fromXml(System.Xml.XmlNode pNode)
+        {
+            if ( pNode == null )
+            {
+                return;
+            }
+
+            AlertName = MIROLIX_XmlHelper.AttributeAsString(pNode, XML_ATTRIB_ALERTNAME, "");
+            // The condition is read back as an int, so a condition saved as a string comes back as
+            // an int; -1 is used when the attribute is absent.
+            Condition = MIROLIX_XmlHelper.AttributeAsInt(pNode, XML_ATTRIB_CONDITION, -1);
+            // The ID attribute that toXml writes is not read back here, so a loaded alert keeps
+            // its current ID.
+            AlertType = (eMIROLIX_AlertType)MIROLIX_XmlHelper.AttributeAsEnum(pNode, XML_ATTRIB_ALERTTYPE, typeof(eMIROLIX_AlertType), eMIROLIX_AlertType.DataInsert_Dest);
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+
+
+namespace MIROLIX.Helpers
+{
+	/// <summary>
+	/// Column that displays its values as progress bar cells
+	/// </summary>
+	public class DataGridViewProgressColumn : DataGridViewImageColumn
+	{
+		//Constructor
+		public DataGridViewProgressColumn()
+		{
+			CellTemplate = new DataGridViewProgressCell();
+		}
+	}
+
+	/// <summary>
+	/// This cell is used as a template for progress bar cells
+	/// </summary>
+	class DataGridViewProgressCell : DataGridViewImageCell
+	{
+		/// <summary>
+		/// Shared 1x1 image returned as every formatted value, so the image column base always has
+		/// an image and never tries to render the int. It is allocated once for all cells.
+		/// </summary>
+		static Image emptyImage;
+		static DataGridViewProgressCell()
+		{
+            //pre-allocate.
+            emptyImage = new Bitmap(1, 1, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+		}
+		public DataGridViewProgressCell()
+			:base()
+		{
+            // Values are read back with an unboxing cast to int, so anything else throws, and the
+            // catch leaves the cell unpainted.
+            this.ValueType = typeof(int);
+		}
+
+		protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle, TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
+		{
+            return emptyImage;
+		}
+
+		protected override void Paint(Graphics g, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
+		{
+            try
+            {
+                // Null is painted as 0%.
+                if (value == null)
+                {
+                    value = 0;
+                }
+                // Only paint if we have atleast 1 row
+                if (DataGridView.Rows.Count == 0) return;
+                int progress = (int)value;
+                // For example, 50 becomes 0.5.
+                float percentage = ((float)progress / 100.0f); // Need to convert to float before division; otherwise C# returns int which is 0 for anything but 100%.
+                SolidBrush cellBackground = new SolidBrush(cellStyle.BackColor);
+                Brush textColorBrush = new SolidBrush(cellStyle.ForeColor);
+                Brush textProgress = new SolidBrush(Color.Black);
+                LinearGradientMode barStyle = LinearGradientMode.Horizontal;
+                // ContentForeground is masked out so the placeholder image is not drawn; the base
+                // still paints background and border.
+                base.Paint(g, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts & ~DataGridViewPaintParts.ContentForeground);
+                if (percentage > 0.0)
+                {
+                    // 4 is subtracted after scaling: 50% in a 120-pixel cell gives 0.5 × 120 − 4 =
+                    // 56, and 100% gives 116, leaving 2 pixels on each side. Results of zero or
+                    // less become 1, so 1% (−2.8) still shows a 1-pixel bar.
+                    int nWidth = Convert.ToInt32((percentage * cellBounds.Width - 4));
+                    if (nWidth <= 0)
+                    {
+                        nWidth = 1;
+                    }
+                    g.FillRectangle(new LinearGradientBrush(new Rectangle(cellBounds.X + 2, cellBounds.Y + 2, nWidth, cellBounds.Height - 4), Color.AliceBlue, Color.LightSteelBlue, barStyle), cellBounds.X + 2, cellBounds.Y + 2, nWidth, cellBounds.Height - 4);
+                    g.DrawString(progress.ToString() + "%", cellStyle.Font, textProgress, cellBounds.X + 6, cellBounds.Y + 4);
+                }
+                else
+                {
+                    // Zero or negative progress draws only the text. The current row uses
+                    // SelectionForeColor so the text stays readable on the selection background.
+                    if ((DataGridView.CurrentRow != null) && (DataGridView.CurrentRow.Index == rowIndex))
+                    {
+                        g.DrawString(progress.ToString() + "%", cellStyle.Font, new SolidBrush(cellStyle.SelectionForeColor), cellBounds.X + 6, cellBounds.Y + 4);
+                    }
+                    else
+                    {
+                        g.DrawString(progress.ToString() + "%", cellStyle.Font, textColorBrush, cellBounds.X + 6, cellBounds.Y + 4);
+                    }
+                }
+            }
+            catch { }
+        }
+	}
+}

@@ -1,0 +1,568 @@
+#region Using Directives
+
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using System.Xml.XPath;
+using System.Xml.Serialization;
+
+using MIROLIX.Helpers;
+using MIROLIX.Data;
+using MIROLIX.IO;
+
+#endregion
+
+namespace MIROLIX.TracerPlus.IO 
+{
+	/// <summary>
+	/// Summary description for TPC_Msg_SyncRequest.
+	/// </summary>
+	public class TPC_Msg_SyncRequest : TPC_Msg_Base
+	{
+        #region Private Data Members
+        private bool m_bIsCradled = false;
+
+        /// <summary>
+        /// -1 means no profile or process was given. The parser also falls back to -1 when a value
+        /// is missing or bad.
+        /// </summary>
+        private int m_nProfileID = -1;
+        private int m_nProcessID = -1;
+        private int m_nProcessCount = 0;
+        /// <summary>
+        /// Defaults to AND, but a filters element with a missing or bad flt_type switches it to Or.
+        /// </summary>
+        private eMIROLIX_DataSetFilterType m_eFilterType = eMIROLIX_DataSetFilterType.AND;
+
+        private List<MIROLIX_SyncProcessFilter> m_pSyncFilters = null;
+        private List<MIROLIX_SyncProcessLimit> m_pSyncLimits = null;
+        private List<MIROLIX_SyncProcessSortBy> m_pSyncSortBys = null;
+        private List<MIROLIX_SyncOverrideField> m_pSyncFieldOverrides = null;
+        #endregion
+
+		#region Class Constructors and Destructors
+		public TPC_Msg_SyncRequest(ITPC_MsgHandler pOwner) : 
+			base(pOwner)
+		{
+			MessageType = eTPC_MsgType.System;
+			MessageID = eTPC_MsgID.BeginSyncRequest;
+		}
+		#endregion
+
+		#region Public Properties
+
+        public bool IsCradled
+        {
+            get
+            {
+                return m_bIsCradled;
+            }
+            set
+            {
+                m_bIsCradled = value;
+            }
+        }
+        public int ProfileID
+        {
+            get
+            {
+                return m_nProfileID;
+            }
+            set
+            {
+                m_nProfileID = value;
+            }
+        }
+        public int ProcessID
+        {
+            get
+            {
+                return m_nProcessID;
+            }
+            set
+            {
+                m_nProcessID = value;
+            }
+        }
+        public int ProcessCount
+        {
+            get
+            {
+                return m_nProcessCount;
+            }
+            set
+            {
+                m_nProcessCount = value;
+            }
+        }
+        public eMIROLIX_DataSetFilterType FilterType
+        {
+            get
+            {
+                return m_eFilterType;
+            }
+        }
+        public List<MIROLIX_SyncProcessFilter> SyncFilters
+        {
+            get
+            {
+                if (m_pSyncFilters == null)
+                {
+                    m_pSyncFilters = new List<MIROLIX_SyncProcessFilter>();
+                }
+                return m_pSyncFilters;
+            }
+        }
+        public List<MIROLIX_SyncProcessLimit> SyncLimits
+        {
+            get
+            {
+                if (m_pSyncLimits == null)
+                {
+                    m_pSyncLimits = new List<MIROLIX_SyncProcessLimit>();
+                }
+                return m_pSyncLimits;
+            }
+        }
+        public List<MIROLIX_SyncOverrideField> SyncFieldOverrides
+        {
+            get
+            {
+                if (m_pSyncFieldOverrides == null)
+                {
+                    m_pSyncFieldOverrides = new List<MIROLIX_SyncOverrideField>();
+                }
+                return m_pSyncFieldOverrides;
+            }
+            set
+            {
+                if (value != m_pSyncFieldOverrides)
+                {
+                    m_pSyncFieldOverrides = value;
+                }
+            }
+        }
+        public List<MIROLIX_SyncProcessSortBy> SyncSortBys
+        {
+            get
+            {
+                if (m_pSyncSortBys == null)
+                {
+                    m_pSyncSortBys = new List<MIROLIX_SyncProcessSortBy>();
+                }
+                return m_pSyncSortBys;
+            }
+        }
+		#endregion
+
+		#region Public Methods
+
+        /// <summary>
+        /// Only the scalar fields are written. The filters, limits, sort orders and field overrides
+        /// that processMessage can read are never sent by this method.
+        /// </summary>
+        public override bool createMessage()
+        {
+            bool bRetVal = false;
+
+            try
+            {
+                XmlWriter pXmlWriter = _openAndWriteMsgPrefix();
+                pXmlWriter.WriteStartElement("md");
+
+                // IsCradled goes out as "1" or "0" through Boolean.GetHashCode. processMessage
+                // also accepts "true" and "false".
+                pXmlWriter.WriteElementString("iscradled", this.IsCradled.GetHashCode().ToString());
+                pXmlWriter.WriteElementString("prof_id", this.ProfileID.ToString());
+                pXmlWriter.WriteElementString("proc_id", this.ProcessID.ToString());
+                pXmlWriter.WriteElementString("proc_cnt", this.ProcessCount.ToString());
+                
+                pXmlWriter.WriteEndElement();
+
+                this._writeMsgSuffixAndClose(pXmlWriter);
+                base.createMessage();
+
+                bRetVal = true;
+            }
+            catch(System.Exception e)
+            {
+                bRetVal = false;
+                writeExceptionToLog(e);
+            }
+
+            return bRetVal;
+        }
+
+		public override bool processMessage()
+		{
+            bool bRetVal = false;
+
+            try
+            {
+                if(this.TPSyncClient != null)
+                {
+                    this.TPSyncClient.NextExpectedMessage = null;
+                }
+
+                // ReadElementString and the inner loops already leave the reader on the next node.
+                // bNoRead skips one Read so that node is still checked and not jumped over.
+                bool bNoRead = false;
+                // The loop scans the whole document. Elements it does not recognise are stepped
+                // past, so elements can come in any order.
+                while(bNoRead || XMLReader.Read())
+                {
+                    bNoRead = false;
+                    if(XMLReader.Name.Equals("iscradled"))
+                    {
+                        string sVal = XMLReader.ReadElementString("iscradled");
+                        try
+                        {
+                            // An unrecognised value makes Convert.ToBoolean throw, and the empty
+                            // catch leaves IsCradled as it was and bRetVal as it was.
+                            if(sVal.Equals("0")) this.IsCradled = false;
+                            else if(sVal.Equals("1")) this.IsCradled = true;
+                            else
+                            {
+                                this.IsCradled = Convert.ToBoolean(sVal);
+                            }
+                            bRetVal = true;
+                            bNoRead = true;
+                        }
+                        catch
+                        {}
+                    }
+                    else if(XMLReader.Name.Equals("prof_id"))
+                    {
+                        try
+                        {
+                            string sVal = XMLReader.ReadElementString("prof_id");
+                            this.ProfileID = Convert.ToInt32(sVal);
+                        }
+                        catch
+                        {
+                            // A missing or bad prof_id is stored as -1, but the element still
+                            // counts toward success.
+                            this.ProfileID = -1;
+                        }
+                        bRetVal = true;
+                        bNoRead = true;
+                    }
+                    else if(XMLReader.Name.Equals("proc_id"))
+                    {
+                        try
+                        {
+                            string sVal = XMLReader.ReadElementString("proc_id");
+                            this.ProcessID = Convert.ToInt32(sVal);
+                        }
+                        catch
+                        {
+                            this.ProcessID = -1;
+                        }
+                        bRetVal = true;
+                        bNoRead = true;
+                    }
+                    else if(XMLReader.Name.Equals("filters"))
+                    {
+                        string sVal;
+                        try
+                        {
+                            string sFltType = XMLReader.GetAttribute("flt_type");
+                            this.m_eFilterType = (eMIROLIX_DataSetFilterType)Enum.Parse(typeof(eMIROLIX_DataSetFilterType), sFltType);
+                        }
+                        catch
+                        {
+                            this.m_eFilterType = eMIROLIX_DataSetFilterType.Or;
+                        }
+                        // The inner break is never reached, since the loop condition already
+                        // checks bNoRead. ReadToFollowing goes to the first filter anywhere after
+                        // this point, not only inside filters.
+                        for(bNoRead = XMLReader.ReadToFollowing("filter"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("filter"))
+                        {
+                            if(!bNoRead) break;
+                            string sProfID = XMLReader.GetAttribute("prof_id");
+                            int nProfID = -1;
+                            try
+                            {
+                                // Every attribute that is missing or not a number falls back to
+                                // -1, or to Equal or Ascending for the enums, so a bad entry is
+                                // kept with defaults instead of being dropped.
+                                nProfID = int.Parse(sProfID);
+                            }
+                            catch(Exception)
+                            {
+                                nProfID = -1;
+                            }
+
+                            string sProcID = XMLReader.GetAttribute("proc_id");
+                            int nProcID = -1;
+                            try
+                            {
+                                nProcID = int.Parse(sProcID);
+                            }
+                            catch(Exception)
+                            {
+                                nProcID = -1;
+                            }
+
+                            string sFltID = XMLReader.GetAttribute("flt_id");
+                            int nFltID = -1;
+                            try
+                            {
+                                nFltID = int.Parse(sFltID);
+                            }
+                            catch(Exception)
+                            {
+                                nFltID = -1;
+                            }
+
+                            string sOper = XMLReader.GetAttribute("flt_op");
+                            eMIROLIX_ComparisonOperator eOper = eMIROLIX_ComparisonOperator.Equal;
+                            try
+                            {
+                                eOper = (eMIROLIX_ComparisonOperator)Enum.Parse(typeof(eMIROLIX_ComparisonOperator), sOper);
+                            }
+                            catch(Exception)
+                            {
+                                eOper = eMIROLIX_ComparisonOperator.Equal;
+                            }
+
+                            string sIdx = XMLReader.GetAttribute("f_idx");
+                            int nIdx = -1;
+                            try
+                            {
+                                nIdx = int.Parse(sIdx);
+                            }
+                            catch(Exception)
+                            {
+                                nIdx = -1;
+                            }
+
+                            // ReadString takes the text content of the filter and moves the reader
+                            // to the element's end tag, so ReadToNextSibling can reach the next
+                            // filter.
+                            sVal = XMLReader.ReadString();
+                            MIROLIX_SyncProcessFilter pFilter = new MIROLIX_SyncProcessFilter();
+                            pFilter.FilterValue = sVal;
+                            pFilter.ProfileId = nProfID;
+                            pFilter.ProcessId = nProcID;
+                            pFilter.FilterId = nFltID;
+                            pFilter.FieldIndex = nIdx;
+                            pFilter.ComparisonOperator = eOper;
+
+                            this.SyncFilters.Add(pFilter);
+                        }
+                        // Once ReadToNextSibling fails, the reader sits on the closing tag of the
+                        // container. This Read moves past it before the outer loop runs again with
+                        // bNoRead set.
+                        XMLReader.Read();		// Clear that last node
+                        bRetVal = true;
+                        bNoRead = true;
+                    }
+                    else if(XMLReader.Name.Equals("lms"))
+                    {
+                        // sr is the start row and rc the row count. Either one becomes -1 when it
+                        // is missing or bad.
+                        for(bNoRead = XMLReader.ReadToFollowing("lm"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("lm"))
+                        {
+                            if(!bNoRead) break;
+                            string sProfID = XMLReader.GetAttribute("prof_id");
+                            int nProfID = -1;
+                            try
+                            {
+                                nProfID = int.Parse(sProfID);
+                            }
+                            catch(Exception)
+                            {
+                                nProfID = -1;
+                            }
+
+                            string sProcID = XMLReader.GetAttribute("proc_id");
+                            int nProcID = -1;
+                            try
+                            {
+                                nProcID = int.Parse(sProcID);
+                            }
+                            catch(Exception)
+                            {
+                                nProcID = -1;
+                            }
+
+                            string sStart = XMLReader.GetAttribute("sr");
+                            int nStart = -1;
+                            try
+                            {
+                                nStart = int.Parse(sStart);
+                            }
+                            catch(Exception)
+                            {
+                                nStart = -1;
+                            }
+                            
+                            string sCnt = XMLReader.GetAttribute("rc");
+                            int nCnt = -1;
+                            try
+                            {
+                                nCnt = int.Parse(sCnt);
+
+                            }
+                            catch(Exception)
+                            {
+                                nCnt = -1;
+                            }
+                            MIROLIX_SyncProcessLimit pLimit = new MIROLIX_SyncProcessLimit();
+                            pLimit.ProfileId = nProfID;
+                            pLimit.ProcessId = nProcID;
+                            pLimit.StartRow = nStart;
+                            pLimit.Limit = nCnt;
+
+                            this.SyncLimits.Add(pLimit);
+                        }
+                        XMLReader.Read();		// Clear that last node
+                        bRetVal = true;
+                        bNoRead = true;
+                    }
+                    else if (XMLReader.Name.Equals("fld_ovrds"))
+                    {
+                        // Field overrides replace whatever was in the list before, while filters,
+                        // limits and sort orders add to their lists.
+                        this.SyncFieldOverrides.Clear();
+
+                        bool bTmp = false;
+                        string sVal = "";
+                        bTmp = XMLReader.ReadToFollowing("fld_ovrd");
+                        for (; bTmp; bTmp = XMLReader.ReadToNextSibling("fld_ovrd"))
+                        {
+                            if (!bTmp) break;
+                            string sProfID = XMLReader.GetAttribute("prof_id");
+                            int nProfID = -1;
+                            try
+                            {
+                                nProfID = int.Parse(sProfID);
+                            }
+                            catch (Exception)
+                            {
+                                nProfID = -1;
+                            }
+
+                            string sProcID = XMLReader.GetAttribute("proc_id");
+                            int nProcID = -1;
+                            try
+                            {
+                                nProcID = int.Parse(sProcID);
+                            }
+                            catch (Exception)
+                            {
+                                nProcID = -1;
+                            }
+
+                            
+                            // This uses the same bTmp as the outer loop, and the inner loop runs
+                            // until bTmp is false. The outer loop condition then re-evaluates
+                            // ReadToNextSibling from wherever the reader is.
+                            bTmp = XMLReader.ReadToFollowing("fn");
+                            // nIdx is set once per fld_ovrd and not reset for each fn. An fn
+                            // without f_idx takes the index from the fn before it, or -1 for the
+                            // first one. Here int.Parse is not guarded, so a bad f_idx aborts the
+                            // whole parse.
+                            int nIdx = -1;
+                            for (; bTmp; bTmp = XMLReader.ReadToNextSibling("fn"))
+                            {
+                                if (XMLReader.AttributeCount > 0)
+                                {
+                                    string sIdx = XMLReader.GetAttribute("f_idx");
+                                    if (sIdx != null)
+                                    {
+                                        nIdx = int.Parse(sIdx);
+                                    }
+                                }
+                                sVal = XMLReader.ReadString();
+                                MIROLIX_SyncOverrideField pVitals = new MIROLIX_SyncOverrideField();
+                                pVitals.SyncProfileId = nProfID;
+                                pVitals.SyncProcessId = nProcID;
+                                // This assumes the SyncField of a new MIROLIX_SyncOverrideField is
+                                // already created.
+                                pVitals.SyncField.FieldIndex = nIdx;
+                                pVitals.SyncField.Name = sVal;
+
+                                this.SyncFieldOverrides.Add(pVitals);
+                            }
+                        }
+                        XMLReader.Read();		// Clear that last node
+                        bRetVal = true;
+                        bNoRead = true;
+                    }
+                    else if(XMLReader.Name.Equals("sbys"))
+                    {
+                        for(bNoRead = XMLReader.ReadToFollowing("sb"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("sb"))
+                        {
+                            if(!bNoRead) break;
+                            string sProfID = XMLReader.GetAttribute("prof_id");
+                            int nProfID = -1;
+                            try
+                            {
+                                nProfID = int.Parse(sProfID);
+                            }
+                            catch(Exception)
+                            {
+                                nProfID = -1;
+                            }
+
+                            string sProcID = XMLReader.GetAttribute("proc_id");
+                            int nProcID = -1;
+                            try
+                            {
+                                nProcID = int.Parse(sProcID);
+                            }
+                            catch(Exception)
+                            {
+                                nProcID = -1;
+                            }
+
+                            string sIdx = XMLReader.GetAttribute("f_idx");
+                            int nIdx = -1;
+                            try
+                            {
+                                nIdx = int.Parse(sIdx);
+                            }
+                            catch(Exception)
+                            {
+                                nIdx = -1;
+                            }
+                            
+                            string sSortType = XMLReader.GetAttribute("sbd");
+                            eMIROLIX_SortBy eSortType = eMIROLIX_SortBy.Ascending;
+                            try
+                            {
+                                eSortType = (eMIROLIX_SortBy)Enum.Parse(typeof(eMIROLIX_SortBy), sSortType);
+
+                            }
+                            catch(Exception)
+                            {
+                                eSortType = eMIROLIX_SortBy.Ascending;
+                            }
+                            MIROLIX_SyncProcessSortBy pSortBy = new MIROLIX_SyncProcessSortBy();
+                            pSortBy.ProfileId = nProfID;
+                            pSortBy.ProcessId = nProcID;
+                            pSortBy.FieldIndex = nIdx;
+                            pSortBy.SortType = eSortType;
+
+                            this.SyncSortBys.Add(pSortBy);
+                        }
+                        XMLReader.Read();		// Clear that last node
+                        bRetVal = true;
+                        bNoRead = true;
+                    }
+                }
+            }
+            catch(System.Exception e)
+            {
+                bRetVal = false;
+                writeExceptionToLog(e);
+            }
+
+			return bRetVal;
+		}
+
+		#endregion
+	}
+}
