@@ -68,14 +68,13 @@ namespace MIROLIX.Data
 
             if ( m_pProcess.DataSet_Source != null )
             {
-                // Each call subscribes the process handler again, so adding three alerts makes one
-                // data set event reach handleDataSetEvent three times.
-                m_pProcess.DataSet_Source.AlertEvent += new MIROLIX_OnAlert(this.m_pProcess.handleDataSetEvent);
+                // The new alert evaluates its own condition for each data set event.
+                m_pProcess.DataSet_Source.AlertEvent += new MIROLIX_OnAlert(pAlert.onAlert);
             }
 
             if (m_pProcess.DataSet_Dest != null)
             {
-                m_pProcess.DataSet_Dest.AlertEvent += new MIROLIX_OnAlert(this.m_pProcess.handleDataSetEvent);
+                m_pProcess.DataSet_Dest.AlertEvent += new MIROLIX_OnAlert(pAlert.onAlert);
             }
 
             return addAlert(pAlert);
@@ -103,12 +102,43 @@ namespace MIROLIX.Data
             }
         }
 
+        /// <summary>
+        /// Writes the alerts element with one child for each alert.
+        /// </summary>
         public void toXml(System.Xml.XmlWriter pXmlDest)
         {
+            if (pXmlDest == null)
+            {
+                return;
+            }
+            pXmlDest.WriteStartElement(XML_ELE_ALERTS);
+            foreach (MIROLIX_Alert pAlert in Alerts)
+            {
+                pAlert.toXml(pXmlDest);
+            }
+            pXmlDest.WriteEndElement();
         }
 
+        /// <summary>
+        /// Reads each alert child of the alerts element back through addAlert.
+        /// </summary>
         public void fromXml(System.Xml.XmlNode pNode)
         {
+            if (pNode == null)
+            {
+                return;
+            }
+            foreach (System.Xml.XmlNode pChild in pNode.ChildNodes)
+            {
+                if (pChild.Name.Equals(XML_ELE_ALERT))
+                {
+                    MIROLIX_Alert pAlert = addAlert((eMIROLIX_AlertType)MIROLIX_XmlHelper.AttributeAsEnum(pChild, MIROLIX_Alert.XML_ATTRIB_ALERTTYPE, typeof(eMIROLIX_AlertType), eMIROLIX_AlertType.DataInsert_Dest));
+                    if (pAlert != null)
+                    {
+                        pAlert.fromXml(pChild);
+                    }
+                }
+            }
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MIROLIX.Helpers;
+using TP_Connect.OEM;
 
 namespace MIROLIX.Data
 {

@@ -10,6 +10,7 @@ using System.Xml;
 
 using MIROLIX.IO;
 using MIROLIX.Helpers;
+using TP_Connect.OEM;
 
 namespace MIROLIX.Data
 {
@@ -231,7 +232,7 @@ namespace MIROLIX.Data
                 if (value != m_bRowsAreDeletable)
                 {
                     m_bRowsAreDeletable = value;
-                    FirePropertyChanged("RowsAreDeleteable");
+                    FirePropertyChanged("RowsAreDeletable");
                 }
             }
         }
@@ -669,7 +670,7 @@ namespace MIROLIX.Data
                 if (value != m_eDataFilterType)
                 {
                     m_eDataFilterType = value;
-                    FirePropertyChanged("DataFilterType");
+                    FirePropertyChanged("FilterType");
                 }
             }
         }
@@ -938,7 +939,7 @@ namespace MIROLIX.Data
             {
                 string sSortClause = "";
 
-                if (SortByType == eMIROLIX_SortBy.sbNone) return sSortClause;
+                if (SortByType == eMIROLIX_SortBy.sbNoSort) return sSortClause;
 
                 // Columns[int] throws for an index outside the column range, so SortByFieldIndex
                 // must be a valid ordinal whenever sorting is on.
@@ -1085,7 +1086,7 @@ namespace MIROLIX.Data
 
             foreach (MIROLIX_DataSetFilter pFilter in DataFilters)
             {
-                if (pFilter.FilterType != eFilterType.LiteralFilter)
+                if (pFilter.FilterType != eMIROLIX_DataSetFilterStaticDynamic.Static)
                 {
                     if (pDynamicFilter.FilterId == pFilter.FilterId)
                     {
@@ -1147,7 +1148,7 @@ namespace MIROLIX.Data
             // still null.
             foreach (MIROLIX_DataSetFilter pFilter in DataFilters_ForDestination)
             {
-                if (pFilter.FilterType != eFilterType.LiteralFilter)
+                if (pFilter.FilterType != eMIROLIX_DataSetFilterStaticDynamic.Static)
                 {
                     if (pDynamicFilter.FilterId == pFilter.FilterId)
                     {
@@ -1429,7 +1430,7 @@ namespace MIROLIX.Data
 
             try
             {
-                if ((eSortType != eMIROLIX_SortBy.sbNone) && (pSortCol != null))
+                if ((eSortType != eMIROLIX_SortBy.sbNoSort) && (pSortCol != null))
                 {
                     string sSortClause = pSortCol.ColumnName;
                     if (eSortType == eMIROLIX_SortBy.sbSortAscending)

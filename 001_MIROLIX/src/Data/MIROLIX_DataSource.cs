@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.ComponentModel;
 using MIROLIX.Helpers;
+using TP_Connect.OEM;
 using System.Xml;
 
 namespace MIROLIX.Data

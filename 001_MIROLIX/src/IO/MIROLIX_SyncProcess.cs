@@ -58,7 +58,7 @@ namespace MIROLIX.IO
     private MIROLIX.Data.MIROLIX_Alert_Mgr m_pAlertMgr = null;
     private bool m_bShowAdvancedMappings = false;
     private bool m_bIsLiveProcess = false;
-    private eMIROLIX_LiveSyncProcessDirection m_eLiveSyncProcessDirection = eMIROLIX_LiveSyncProcessDirection.IN;
+    private eMIROLIX_LiveSyncProcessDirection m_eLiveSyncProcessDirection = eMIROLIX_LiveSyncProcessDirection.FromPDA;
 
     //!This has no XML since it is only used for editing.
     private bool m_bDataChanged = false;

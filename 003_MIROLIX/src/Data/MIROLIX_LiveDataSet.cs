@@ -242,7 +242,7 @@ namespace MIROLIX.Data
                     // Fields are named by one-based ordinal, so the third column becomes "Field3"
                     // with index 3. Column names are not sent here.
                     String sFieldName = String.Format("Field{0}", p.Ordinal + 1);
-                    pResponse.addSyncField(sFieldName, p.Ordinal + 1, eMIROLIX_ColExtendedProps_TPDataTypes.Unassigned);
+                    pResponse.addSyncField(sFieldName, p.Ordinal + 1, eMIROLIX_ColExtendedProps_TPDataTypes.Text);
                 }
                 int nRecordsInTable = m_pDataSet.Rows.Count;
 
@@ -436,7 +436,7 @@ namespace MIROLIX.Data
                 foreach (DataColumn pDataCol in pTableToSend.Columns)
                 {
                     String sFieldName = String.Format("Field{0}", pDataCol.Ordinal + 1);
-                    pResponse.addSyncField(sFieldName, pDataCol.Ordinal + 1, eMIROLIX_ColExtendedProps_TPDataTypes.Unassigned);
+                    pResponse.addSyncField(sFieldName, pDataCol.Ordinal + 1, eMIROLIX_ColExtendedProps_TPDataTypes.Text);
                 }
 				int nRecordsInTable = pTableToSend.Rows.Count;
 				

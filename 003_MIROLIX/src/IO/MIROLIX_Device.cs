@@ -224,7 +224,7 @@ namespace MIROLIX.IO
         /// </summary>
         public virtual bool start()
         {
-            bool bSuccessful = false;
+            bool bSuccessful = true;
             try
             {
                 this.Started = true;

@@ -8,7 +8,9 @@ using System.Net.Sockets;
 using System.Net;
 
 using MIROLIX.Helpers;
+using MIROLIX.IO;
 using System.ComponentModel;
+using System.Collections.Generic;
 using System.Reflection;
 
 namespace MIROLIX.Net
@@ -33,6 +35,8 @@ namespace MIROLIX.Net
         private MIROLIX_EventLogger m_pEventLogger = null;
         private MIROLIX_SocketServerStatus m_pServerStatus = null;
         private bool m_bServerPaused = false;
+        private List<MIROLIX_Device_IP> m_aDevices = new List<MIROLIX_Device_IP>();
+        private List<MIROLIX_SyncProcess> m_aSyncProcesses = new List<MIROLIX_SyncProcess>();
 
       #region Events
 
@@ -72,6 +76,10 @@ namespace MIROLIX.Net
 
         public void FireClientAccepted(object pTPClient, TcpClient pNewClient)
         {
+            lock (this.ServerStatus)
+            {
+                this.ServerStatus.ClientCount++;
+            }
             if (ClientConnectionAccepted != null)
             {
                 ClientConnectionAccepted(pTPClient, pNewClient);
@@ -80,6 +88,10 @@ namespace MIROLIX.Net
 
         public void FireClientDataReceived(TcpClient pNewClient, byte[] pIncomingData, int nDataLen)
         {
+            lock (this.ServerStatus)
+            {
+                this.ServerStatus.BytesIn += nDataLen;
+            }
             if (ClientDataReceived != null)
             {
                 ClientDataReceived(this, pNewClient, pIncomingData, nDataLen);
@@ -88,6 +100,10 @@ namespace MIROLIX.Net
 
         public void FireClientDataSent(TcpClient pNewClient, byte[] pOutgoingData, int nDataLen)
         {
+            lock (this.ServerStatus)
+            {
+                this.ServerStatus.BytesOut += nDataLen;
+            }
             if (ClientDataSent != null)
             {
                 ClientDataSent(this, pNewClient, pOutgoingData, nDataLen);
@@ -96,6 +112,10 @@ namespace MIROLIX.Net
 
         public void FireClientClosed(object Sender, TcpClient pClosingClient)
         {
+            lock (this.ServerStatus)
+            {
+                this.ServerStatus.ClientCount--;
+            }
             if (ClientConnectionClosed != null)
             {
                 ClientConnectionClosed(Sender, pClosingClient);
@@ -128,9 +148,7 @@ namespace MIROLIX.Net
                 if (value != m_nCommReadTimeout)
                 {
                     m_nCommReadTimeout = value;
-                    // The event name raised here differs from the property name, so handlers bound
-                    // to "CommReadTimeout" never see this change.
-                    FirePropertyChanged("ClientCommReadTimeout");
+                    FirePropertyChanged("CommReadTimeout");
                 }
             }
         }
@@ -183,6 +201,22 @@ namespace MIROLIX.Net
             } 
         }
         
+        /// <summary>
+        /// The devices that have logged in to this server.
+        /// </summary>
+        public List<MIROLIX_Device_IP> Devices
+        {
+            get { return m_aDevices; }
+        }
+
+        /// <summary>
+        /// The sync processes that live data is merged through, found by ProcessID.
+        /// </summary>
+        public List<MIROLIX_SyncProcess> SyncProcesses
+        {
+            get { return m_aSyncProcesses; }
+        }
+
         public IPAddress ListenIPAddress
         {
             get { return m_pListenIPAddress; }
@@ -325,7 +359,10 @@ namespace MIROLIX.Net
                     // this never calls Start on a finished thread.
                     this.ListenThread.Start();
                 }
-    
+
+                this.ServerPaused = false;
+                this.ServerStatus.ServerState = eMIROLIX_ServerState.Running;
+                this.ServerStatus.RunningSince = DateTime.Now;
                 this.FireServerStarted();
 
             }
@@ -340,8 +377,10 @@ namespace MIROLIX.Net
         
         public bool pauseServer()
         {
-            // Only the flag changes; the listener and client threads keep running.
+            // Only the flag and the reported state change; the listener and client threads keep
+            // running.
             this.ServerPaused = true;
+            this.ServerStatus.ServerState = eMIROLIX_ServerState.Paused;
             return true;
         }
         
@@ -355,6 +394,12 @@ namespace MIROLIX.Net
                     // The listener loop polls this flag, so it exits on its next pass rather than
                     // immediately.
                     this.TerminateListenerThread = true;
+                }
+                // Waits for the listener loop to see the flag, so it never polls the listener
+                // that is stopped below.
+                if ((m_pListenThread != null) && m_pListenThread.IsAlive)
+                {
+                    m_pListenThread.Join();
                 }
             
                 if (this.TCPListener.Server.Connected)
@@ -372,6 +417,7 @@ namespace MIROLIX.Net
                 // Thread object can only be started once.
                 this.ListenThread = null;
 
+                this.ServerStatus.ServerState = eMIROLIX_ServerState.Stopped;
                 this.FireServerStopped();
             }
             catch (Exception pSSException)
@@ -483,13 +529,16 @@ namespace MIROLIX.Net
                     if (this.TCPListener.Pending() == true)
                     {
                         pNewClient = this.TCPListener.AcceptTcpClient();
-                        
-                        Thread pNewClientThread = new Thread(this._handleIncomingClientData);
-                        // The reader thread is started before the accepted event fires, so data
-                        // events can arrive before ClientConnectionAccepted handlers run.
-                        pNewClientThread.Start(pNewClient);
-                        
+
+                        // The accepted event fires before the reader thread starts, so the
+                        // ClientConnectionAccepted handlers are in place for the client's first data.
                         this.FireClientAccepted(null, pNewClient);
+
+                        Thread pNewClientThread = new Thread(this._handleIncomingClientData);
+                        // Background, like the listener, so a connected client never keeps the
+                        // process alive on exit.
+                        pNewClientThread.IsBackground = true;
+                        pNewClientThread.Start(pNewClient);
                     }
                 }
             

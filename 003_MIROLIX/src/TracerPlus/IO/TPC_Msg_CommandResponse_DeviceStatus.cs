@@ -87,7 +87,7 @@ namespace MIROLIX.TracerPlus.IO
                 {
                     // The log text names the start/stop class although this is the device-status
                     // message.
-                    writeToErrorLog("XMLReader unassigned in message[TPC_Msg_CommandResponse_StartStopDevice.ProcessMessage]", eMIROLIX_SSLoggingLevel.ERROR);
+                    writeToErrorLog("XMLReader unassigned in message[TPC_Msg_CommandResponse_StartStopDevice.ProcessMessage]", eMIROLIX_SSLoggingLevel.Error);
                     return false;
                 }
 

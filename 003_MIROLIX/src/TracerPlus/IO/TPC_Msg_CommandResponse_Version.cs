@@ -87,7 +87,7 @@ namespace MIROLIX.TracerPlus.IO
 
                 if (XMLReader == null)
                 {
-                    writeToErrorLog("XMLReader unassigned in message[TPC_Msg_CommandResponse_Version.ProcessMessage]", eMIROLIX_SSLoggingLevel.ERROR);
+                    writeToErrorLog("XMLReader unassigned in message[TPC_Msg_CommandResponse_Version.ProcessMessage]", eMIROLIX_SSLoggingLevel.Error);
                     return false;
                 }
 

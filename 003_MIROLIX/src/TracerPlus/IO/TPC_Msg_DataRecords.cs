@@ -419,10 +419,10 @@ namespace MIROLIX.TracerPlus.IO
                             {
                                 eDataType = (eMIROLIX_ColExtendedProps_TPDataTypes)dataColumn.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE];
                             }
-                            // Binary and DTS columns go through the blob path as base64 or raw
+                            // Image and Signature columns go through the blob path as base64 or raw
                             // string; every other type is written as plain text.
-                            if ((eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.BINARY) ||
-                                (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.DTS))
+                            if ((eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.Image) ||
+                                (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.Signature))
                             {
                                 _addBlobToMessage(xmlMsg, dataRow, dataColumn);
                             }
@@ -523,7 +523,7 @@ namespace MIROLIX.TracerPlus.IO
                 }
                 // Base64-typed columns keep their bytes or text inside the row; every other binary
                 // column holds a file name that is resolved under BinaryDataPath.
-                bIsBase64Encoded = (eNativeDataType == eMIROLIX_ColExtendedProps_ODBCDataTypes.DB_TYPE_BASE64ENCODED);
+                bIsBase64Encoded = (eNativeDataType == eMIROLIX_ColExtendedProps_ODBCDataTypes.Binary);
                 eMIROLIX_ColExtendedProps_TPDataTypes eDataType = 0;
                 if (dataColumn.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE))
                 {
@@ -533,8 +533,8 @@ namespace MIROLIX.TracerPlus.IO
                 {
                     nFieldIndex = (int)dataColumn.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX];
                 }
-                if ((eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.BINARY) ||
-                    (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.DTS))
+                if ((eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.Image) ||
+                    (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.Signature))
                 {
                     // A byte[] value is sent as base64. A string value, for example an upload that
                     // is already encoded, is sent as text.
@@ -599,13 +599,13 @@ namespace MIROLIX.TracerPlus.IO
                         xmlMsg.WriteStartElement(TPC_Constants.DATARECORDS_RECORD_RECORD_FIELD);
                         xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_INDEX, nFieldIndex.ToString());
                         // signal the data type for the TP side
-                        if (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.BINARY)
+                        if (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.Image)
                         {
-                            xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.BINARY.GetHashCode().ToString());
+                            xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.Image.GetHashCode().ToString());
                         }
                         else
                         {
-                            xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.DTS.GetHashCode().ToString());
+                            xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.Signature.GetHashCode().ToString());
                         }
                         // Writes only the bytes that were actually read, so a file that is shorter
                         // than its reported length is sent without trailing zeros.
@@ -618,13 +618,13 @@ namespace MIROLIX.TracerPlus.IO
                         xmlMsg.WriteStartElement(TPC_Constants.DATARECORDS_RECORD_RECORD_FIELD);
                         xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_INDEX, nFieldIndex.ToString());
                         // signal the data type for the TP side
-                        if (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.BINARY)
+                        if (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.Image)
                         {
-                            xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.BINARY.GetHashCode().ToString());
+                            xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.Image.GetHashCode().ToString());
                         }
                         else
                         {
-                            xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.DTS.GetHashCode().ToString());
+                            xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.Signature.GetHashCode().ToString());
                         }
                         xmlMsg.WriteString(sData);
                         xmlMsg.WriteEndElement(); // end of field element
@@ -690,6 +690,7 @@ namespace MIROLIX.TracerPlus.IO
                         }
                     }
                 }
+                bCompleted = true;
             }
             catch(Exception ex)
             {
@@ -698,8 +699,6 @@ namespace MIROLIX.TracerPlus.IO
             }
             // log this message
             writeToErrorLog(getRawMessageAsString(), eMIROLIX_SSLoggingLevel.INCOMING_SCRIPT);
-            // bCompleted is never set to true on the success path, so this method always returns
-            // false, even when parsing succeeded.
             return bCompleted;
         }
 
@@ -861,21 +860,21 @@ namespace MIROLIX.TracerPlus.IO
                                 // standard string value
                                 if (DataRows.Columns[nIndex].ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE) == false)
                                 {
-                                    DataRows.Columns[nIndex].ExtendedProperties.Add(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.STRING);
+                                    DataRows.Columns[nIndex].ExtendedProperties.Add(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.Text);
                                 }
                             }
-                            else if (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.DTS)
+                            else if (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.Signature)
                             {
                                 if (DataRows.Columns[nIndex].ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE) == false)
                                 {
-                                    DataRows.Columns[nIndex].ExtendedProperties.Add(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.DTS);
+                                    DataRows.Columns[nIndex].ExtendedProperties.Add(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.Signature);
                                 }
                             }                            
-                            else if (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.BINARY)
+                            else if (eDataType == eMIROLIX_ColExtendedProps_TPDataTypes.Image)
                             {
                                 if (DataRows.Columns[nIndex].ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE) == false)
                                 {
-                                    DataRows.Columns[nIndex].ExtendedProperties.Add(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.BINARY);
+                                    DataRows.Columns[nIndex].ExtendedProperties.Add(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.Image);
                                 }
                             }
                         }

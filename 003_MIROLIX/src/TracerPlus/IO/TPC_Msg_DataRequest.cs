@@ -248,9 +248,9 @@ namespace MIROLIX.TracerPlus.IO
                 if (UpdateFields != null && UpdateFields.Count > 0)
                 {
                     String sEl = "updatefields";
-                    // A RecordDelete request sends the same field list under "deletefields"
+                    // A DeleteExisting request sends the same field list under "deletefields"
                     // instead of "updatefields".
-                    if (this.SyncUpdateType == eMIROLIX_SyncUpdateType.RecordDelete)
+                    if (this.SyncUpdateType == eMIROLIX_SyncUpdateType.DeleteExisting)
                         sEl = "deletefields";
                     pWriter.WriteStartElement(sEl);
                     foreach (string sField in UpdateFields)
@@ -320,7 +320,7 @@ namespace MIROLIX.TracerPlus.IO
 
                 if (XMLReader == null)
                 {
-                    writeToErrorLog("XMLReader unassigned in message[MIROLIX_SSMessage_System_DataRequest.ProcessMessage]", eMIROLIX_SSLoggingLevel.Critical);
+                    writeToErrorLog("XMLReader unassigned in message[MIROLIX_SSMessage_System_DataRequest.ProcessMessage]", eMIROLIX_SSLoggingLevel.CriticalError);
                     return false;
                 }
 

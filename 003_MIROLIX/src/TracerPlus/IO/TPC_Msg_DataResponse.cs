@@ -238,7 +238,7 @@ namespace MIROLIX.TracerPlus.IO
                 String sElFldContent;
                 String sElAttributeFID;
                 int nELFldContentFID = -1;
-                eMIROLIX_ColExtendedProps_TPDataTypes elFldContentDataType = eMIROLIX_ColExtendedProps_TPDataTypes.Undefined;
+                eMIROLIX_ColExtendedProps_TPDataTypes elFldContentDataType = eMIROLIX_ColExtendedProps_TPDataTypes.Text;
 
                 if (bSuccess)
                 {
@@ -246,7 +246,7 @@ namespace MIROLIX.TracerPlus.IO
                     {                       
                         // Reset for every element so one field's attributes never carry over to
                         // the next.
-                        elFldContentDataType = eMIROLIX_ColExtendedProps_TPDataTypes.Undefined;
+                        elFldContentDataType = eMIROLIX_ColExtendedProps_TPDataTypes.Text;
                         nELFldContentFID = -1;
                         if (XMLReader.AttributeCount > 0)
                         {
@@ -260,7 +260,7 @@ namespace MIROLIX.TracerPlus.IO
                             }
                             else 
                             {
-                                elFldContentDataType = eMIROLIX_ColExtendedProps_TPDataTypes.Undefined;
+                                elFldContentDataType = eMIROLIX_ColExtendedProps_TPDataTypes.Text;
                             }
 
                             sElAttributeFID = XMLReader.GetAttribute("f_idx");

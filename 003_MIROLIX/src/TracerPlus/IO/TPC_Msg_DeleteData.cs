@@ -190,7 +190,7 @@ namespace MIROLIX.TracerPlus.IO
 
                 if (XMLReader == null)
                 {
-                    writeToErrorLog("XMLReader unassigned in message[MIROLIX_SSMessage_System_DeleteData.ProcessMessage]", eMIROLIX_SSLoggingLevel.ERROR);
+                    writeToErrorLog("XMLReader unassigned in message[MIROLIX_SSMessage_System_DeleteData.ProcessMessage]", eMIROLIX_SSLoggingLevel.Error);
                     return false;
                 }
 

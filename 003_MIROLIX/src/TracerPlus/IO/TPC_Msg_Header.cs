@@ -154,6 +154,8 @@ namespace MIROLIX.TracerPlus.IO
                                 { pRespMsg = new TPC_Msg_Error(this.TPSyncClient); break; }
                                 case eTPC_MsgID.StatusRequest:
                                 { pRespMsg = new TPC_Msg_StatusRequest(this.TPSyncClient); break; }
+                                case eTPC_MsgID.StatusResponse:
+                                { pRespMsg = new TPC_Msg_StatusResponse(this.TPSyncClient); break; }
                                 case eTPC_MsgID.LoginRequest:
                                     { pRespMsg = new TPC_Msg_LoginRequest(this.TPSyncClient); break; }
                                 case eTPC_MsgID.LoginResponse:
@@ -197,10 +199,11 @@ namespace MIROLIX.TracerPlus.IO
                             switch (this.PendingMsgID)
                             {
                                 case eTPC_MsgID.PostData:
-                                // Post and delete data are recognised but create no handler, so
-                                // they end in the invalid-header error path.
-                                case eTPC_MsgID.DeleteData:
+                                // Post data is recognised but creates no handler, so it ends in
+                                // the invalid-header error path.
                                 { break; }
+                                case eTPC_MsgID.DeleteData:
+                                { pRespMsg = new TPC_Msg_DeleteData(this.TPSyncClient); break; }
                                 case eTPC_MsgID.HeartBeat: 
                                 { pRespMsg = new TPC_Msg_HeartBeat(this.TPSyncClient); break; }
                                 case eTPC_MsgID.RequestData: 

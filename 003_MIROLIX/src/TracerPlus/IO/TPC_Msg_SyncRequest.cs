@@ -30,7 +30,7 @@ namespace MIROLIX.TracerPlus.IO
         private int m_nProcessID = -1;
         private int m_nProcessCount = 0;
         /// <summary>
-        /// Defaults to AND, but a filters element with a missing or bad flt_type switches it to Or.
+        /// Defaults to AND, but a filters element with a missing or bad flt_type switches it to OR.
         /// </summary>
         private eMIROLIX_DataSetFilterType m_eFilterType = eMIROLIX_DataSetFilterType.AND;
 
@@ -271,7 +271,7 @@ namespace MIROLIX.TracerPlus.IO
                         }
                         catch
                         {
-                            this.m_eFilterType = eMIROLIX_DataSetFilterType.Or;
+                            this.m_eFilterType = eMIROLIX_DataSetFilterType.OR;
                         }
                         // The inner break is never reached, since the loop condition already
                         // checks bNoRead. ReadToFollowing goes to the first filter anywhere after
@@ -530,7 +530,7 @@ namespace MIROLIX.TracerPlus.IO
                             }
                             
                             string sSortType = XMLReader.GetAttribute("sbd");
-                            eMIROLIX_SortBy eSortType = eMIROLIX_SortBy.Ascending;
+                            eMIROLIX_SortBy eSortType = eMIROLIX_SortBy.sbSortAscending;
                             try
                             {
                                 eSortType = (eMIROLIX_SortBy)Enum.Parse(typeof(eMIROLIX_SortBy), sSortType);
@@ -538,7 +538,7 @@ namespace MIROLIX.TracerPlus.IO
                             }
                             catch(Exception)
                             {
-                                eSortType = eMIROLIX_SortBy.Ascending;
+                                eSortType = eMIROLIX_SortBy.sbSortAscending;
                             }
                             MIROLIX_SyncProcessSortBy pSortBy = new MIROLIX_SyncProcessSortBy();
                             pSortBy.ProfileId = nProfID;
