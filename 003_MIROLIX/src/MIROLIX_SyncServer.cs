@@ -19,8 +19,22 @@ namespace MIROLIX
     {
         public const int INT_DEFAULT_PORT = 4405;
 
-        private static MIROLIX_SocketServer m_pSocketServer = null;
         private static ManualResetEvent m_pStopRequested = new ManualResetEvent(false);
+        private MIROLIX_SocketServer m_pSocketServer = null;
+
+        /// <summary>
+        /// Gives every client that the socket server accepts its own message handler.
+        /// </summary>
+        public MIROLIX_SyncServer(MIROLIX_SocketServer pSocketServer)
+        {
+            m_pSocketServer = pSocketServer;
+            m_pSocketServer.ClientConnectionAccepted += new SocketClientConnectionAccepted(this._handleClientConnectionAccepted);
+        }
+
+        public MIROLIX_SocketServer SocketServer
+        {
+            get { return m_pSocketServer; }
+        }
 
         public static int Main(string[] args)
         {
@@ -35,25 +49,25 @@ namespace MIROLIX
             Trace.Listeners.Add(new ConsoleTraceListener());
             MIROLIX_EventLogger pEventLogger = new MIROLIX_EventLogger();
 
-            m_pSocketServer = new MIROLIX_SocketServer(false);
-            m_pSocketServer.EventLogger = pEventLogger;
-            m_pSocketServer.ListenPort = nPort;
-            m_pSocketServer.ClientConnectionAccepted += new SocketClientConnectionAccepted(_handleClientConnectionAccepted);
-            if (!m_pSocketServer.startServer())
+            MIROLIX_SocketServer pSocketServer = new MIROLIX_SocketServer(false);
+            pSocketServer.EventLogger = pEventLogger;
+            pSocketServer.ListenPort = nPort;
+            new MIROLIX_SyncServer(pSocketServer);
+            if (!pSocketServer.startServer())
             {
                 return 1;
             }
-            pEventLogger.logMessage("Sync server " + m_pSocketServer.ServerVersion + " listening on port " + nPort + "; Ctrl+C stops it.", eMIROLIX_SSLoggingLevel.Normal);
+            pEventLogger.logMessage("Sync server " + pSocketServer.ServerVersion + " listening on port " + nPort + "; Ctrl+C stops it.", eMIROLIX_SSLoggingLevel.Normal);
 
             Console.CancelKeyPress += new ConsoleCancelEventHandler(_handleCancelKeyPress);
             m_pStopRequested.WaitOne();
 
-            m_pSocketServer.stopServer();
+            pSocketServer.stopServer();
             pEventLogger.logMessage("Sync server stopped.", eMIROLIX_SSLoggingLevel.Normal);
             return 0;
         }
 
-        private static void _handleClientConnectionAccepted(object sender, TcpClient pNewClient)
+        private void _handleClientConnectionAccepted(object sender, TcpClient pNewClient)
         {
             new TPC_MsgHandler(m_pSocketServer, pNewClient);
             m_pSocketServer.EventLogger.logMessage("Client connected: " + pNewClient.Client.RemoteEndPoint, eMIROLIX_SSLoggingLevel.Normal);

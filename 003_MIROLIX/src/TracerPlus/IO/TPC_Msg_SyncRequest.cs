@@ -158,8 +158,8 @@ namespace MIROLIX.TracerPlus.IO
 		#region Public Methods
 
         /// <summary>
-        /// Only the scalar fields are written. The filters, limits, sort orders and field overrides
-        /// that processMessage can read are never sent by this method.
+        /// Writes the scalar fields, then each non-empty list of filters, limits, field overrides
+        /// and sort orders in the layout that processMessage reads.
         /// </summary>
         public override bool createMessage()
         {
@@ -176,7 +176,70 @@ namespace MIROLIX.TracerPlus.IO
                 pXmlWriter.WriteElementString("prof_id", this.ProfileID.ToString());
                 pXmlWriter.WriteElementString("proc_id", this.ProcessID.ToString());
                 pXmlWriter.WriteElementString("proc_cnt", this.ProcessCount.ToString());
-                
+
+                if (this.SyncFilters.Count > 0)
+                {
+                    pXmlWriter.WriteStartElement("filters");
+                    pXmlWriter.WriteAttributeString("flt_type", this.FilterType.ToString());
+                    foreach (MIROLIX_SyncProcessFilter pFilter in this.SyncFilters)
+                    {
+                        pXmlWriter.WriteStartElement("filter");
+                        pXmlWriter.WriteAttributeString("prof_id", pFilter.ProfileId.ToString());
+                        pXmlWriter.WriteAttributeString("proc_id", pFilter.ProcessId.ToString());
+                        pXmlWriter.WriteAttributeString("flt_id", pFilter.FilterId.ToString());
+                        pXmlWriter.WriteAttributeString("flt_op", pFilter.ComparisonOperator.ToString());
+                        pXmlWriter.WriteAttributeString("f_idx", pFilter.FieldIndex.ToString());
+                        pXmlWriter.WriteString(pFilter.FilterValue);
+                        pXmlWriter.WriteEndElement();
+                    }
+                    pXmlWriter.WriteEndElement();
+                }
+                if (this.SyncLimits.Count > 0)
+                {
+                    pXmlWriter.WriteStartElement("lms");
+                    foreach (MIROLIX_SyncProcessLimit pLimit in this.SyncLimits)
+                    {
+                        pXmlWriter.WriteStartElement("lm");
+                        pXmlWriter.WriteAttributeString("prof_id", pLimit.ProfileId.ToString());
+                        pXmlWriter.WriteAttributeString("proc_id", pLimit.ProcessId.ToString());
+                        pXmlWriter.WriteAttributeString("sr", pLimit.StartRow.ToString());
+                        pXmlWriter.WriteAttributeString("rc", pLimit.Limit.ToString());
+                        pXmlWriter.WriteEndElement();
+                    }
+                    pXmlWriter.WriteEndElement();
+                }
+                if (this.SyncFieldOverrides.Count > 0)
+                {
+                    // One fld_ovrd for each override, holding its single field.
+                    pXmlWriter.WriteStartElement("fld_ovrds");
+                    foreach (MIROLIX_SyncOverrideField pOverride in this.SyncFieldOverrides)
+                    {
+                        pXmlWriter.WriteStartElement("fld_ovrd");
+                        pXmlWriter.WriteAttributeString("prof_id", pOverride.SyncProfileId.ToString());
+                        pXmlWriter.WriteAttributeString("proc_id", pOverride.SyncProcessId.ToString());
+                        pXmlWriter.WriteStartElement("fn");
+                        pXmlWriter.WriteAttributeString("f_idx", pOverride.SyncField.FieldIndex.ToString());
+                        pXmlWriter.WriteString(pOverride.SyncField.Name);
+                        pXmlWriter.WriteEndElement();
+                        pXmlWriter.WriteEndElement();
+                    }
+                    pXmlWriter.WriteEndElement();
+                }
+                if (this.SyncSortBys.Count > 0)
+                {
+                    pXmlWriter.WriteStartElement("sbys");
+                    foreach (MIROLIX_SyncProcessSortBy pSortBy in this.SyncSortBys)
+                    {
+                        pXmlWriter.WriteStartElement("sb");
+                        pXmlWriter.WriteAttributeString("prof_id", pSortBy.ProfileId.ToString());
+                        pXmlWriter.WriteAttributeString("proc_id", pSortBy.ProcessId.ToString());
+                        pXmlWriter.WriteAttributeString("f_idx", pSortBy.FieldIndex.ToString());
+                        pXmlWriter.WriteAttributeString("sbd", pSortBy.SortType.ToString());
+                        pXmlWriter.WriteEndElement();
+                    }
+                    pXmlWriter.WriteEndElement();
+                }
+
                 pXmlWriter.WriteEndElement();
 
                 this._writeMsgSuffixAndClose(pXmlWriter);
