@@ -32,6 +32,10 @@ namespace MIROLIX.Tests
             new MIROLIX_SyncServer(m_pServer);
             m_pServer.startServer();
             WaitForListener(m_pServer.ListenPort);
+            for (int i = 0; (i < 100) && (m_pServer.ServerStatus.ClientCount > 0); i++)
+            {
+                Thread.Sleep(20);
+            }
         }
 
         public void Dispose()
