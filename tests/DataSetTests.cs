@@ -82,6 +82,14 @@ namespace MIROLIX.Tests
 
             Assert.True(pDest.MIROLIX_Merge(pSource, pProcess.FieldMappings, 0, -1, eMIROLIX_SortBy.sbSortDescending, pSource.Columns["Item"], true));
             Assert.Equal("c,3;b,2;", Values(pDest));
+
+            pDest.MaxRowsToSync = -1;
+            Assert.True(pDest.MIROLIX_Merge(pSource, pProcess.FieldMappings, 1, 1, eMIROLIX_SortBy.sbSortAscending, pSource.Columns["Item"], true));
+            Assert.Equal("c,3;b,2;b,2;", Values(pDest));
+
+            pDest.applyDynamicDataFilter_ForDestination(pDest.Columns["Name"], "none");
+            Assert.True(pDest.MIROLIX_Merge(pSource, pProcess.FieldMappings, 2, -1, eMIROLIX_SortBy.sbNoSort, null, true));
+            Assert.Equal("c,3;b,2;b,2;a,1;", Values(pDest));
         }
 
         [Fact]
@@ -104,6 +112,19 @@ namespace MIROLIX.Tests
             pProcess.FieldMappings[1].DestFieldAction = eMIROLIX_DestinationFieldAction.Subtract;
             Assert.True(Merge(pProcess));
             Assert.Equal("k1,5;k2,-4;", Values(pDest));
+
+            List<object> aResults = new List<object>();
+            pDest.AlertEvent += (sender, eEventInfo) => aResults.Add(eEventInfo.Result);
+            pDest.applyDynamicDataFilter_ForDestination(pDest.Columns["Key"], "k2");
+            pDest.SyncUpdateType = eMIROLIX_SyncUpdateType.UpdateExisting;
+            pProcess.FieldMappings[0].DestFieldAction = eMIROLIX_DestinationFieldAction.DoNothing;
+            pProcess.FieldMappings[1].DestFieldAction = eMIROLIX_DestinationFieldAction.Overwrite;
+            Assert.True(Merge(pProcess));
+            Assert.Equal("k1,5;k2,4;", Values(pDest));
+            pDest.DataFilters_ForDestination.Clear();
+            pDest.applyDynamicDataFilter_ForDestination(pDest.Columns["Key"], "none");
+            Assert.True(Merge(pProcess));
+            Assert.Equal(new object[] { 1, 1, 0, 0 }, aResults);
         }
 
         [Fact]
@@ -286,6 +307,8 @@ namespace MIROLIX.Tests
 
             pProcess.AlertMgr.removeAlert(pAlert);
             Assert.Empty(pProcess.AlertMgr.Alerts);
+            pDest.FireAlert(eMIROLIX_AlertType.DataInsert_Dest, 1, 4);
+            Assert.Equal(4, pSource.Alerts.Count);
         }
 
         [Fact]

@@ -48,6 +48,7 @@ namespace MIROLIX.Tests
             pLogger.logException(new Exception("dropped-exception"));
 
             string sLog = ReadShared(pLogger.LogFilenameWithPath);
+            Assert.Contains("Logging level changed to: Normal", sLog);
             Assert.Contains("- Warning]: kept-warning", sLog);
             Assert.Contains("Logging level changed to: Off", sLog);
             Assert.DoesNotContain("dropped", sLog);
@@ -66,9 +67,8 @@ namespace MIROLIX.Tests
             string sRotated = Assert.Single(Directory.GetFiles(sFolder, "test_eventlog_*_.txt"));
             Assert.True(new FileInfo(sRotated).Length > 1048576);
 
-            pLogger.logMessage("reopens-the-file", eMIROLIX_SSLoggingLevel.Normal);
-            pLogger.logMessage("after-rotation", eMIROLIX_SSLoggingLevel.Normal);
-            Assert.Contains("after-rotation", ReadShared(pLogger.LogFilenameWithPath));
+            pLogger.logMessage("first-after-rotation", eMIROLIX_SSLoggingLevel.Normal);
+            Assert.Contains("first-after-rotation", ReadShared(pLogger.LogFilenameWithPath));
         }
 
         [Fact]
@@ -194,6 +194,14 @@ namespace MIROLIX.Tests
                 Assert.Equal(2, pGrid.Columns.Count);
                 Assert.Equal(1, pGrid.Rows.Count);
                 Assert.Same(pSource.Columns["A"], pGrid.Rows[0].Cells[0].Value);
+                Assert.Equal("A", pGrid.Rows[0].Cells[0].FormattedValue);
+                Assert.Equal("X", pGrid.Rows[0].Cells[1].FormattedValue);
+
+                pGrid.CurrentCell = pGrid.Rows[0].Cells[0];
+                Assert.True(pGrid.IsCurrentCellInEditMode);
+                pGrid.CurrentCell = pGrid.Rows[0].Cells[1];
+                Assert.Equal(1, pGrid.CurrentCell.ColumnIndex);
+                Assert.Same(pSource.Columns["A"], pProcess.FieldMappings[0].SourceField);
 
                 ((Button)MIROLIX_FormHelper.getControlByName(pViewer, "btnAddMapping")).PerformClick();
                 Assert.Equal(2, pProcess.FieldMappings.Count);

@@ -27,6 +27,20 @@ namespace MIROLIX.Helpers
 
         private PropertyDescriptor displayProp;
 
+        // Takes the owning column's value type where one is set. Mono's combo box cell reports
+        // string as its own, and DisplayProp then finds no DisplayMember.
+        public override Type ValueType
+        {
+            get
+            {
+                if ((OwningColumn != null) && (OwningColumn.ValueType != null))
+                {
+                    return OwningColumn.ValueType;
+                }
+                return base.ValueType;
+            }
+        }
+
         // Returns the combobox datasource manager.
         private CurrencyManager ListManager
         {
@@ -82,6 +96,18 @@ namespace MIROLIX.Helpers
             }
         }
 
+
+        // Selects the cell's item in the editing combo box. Mono's cell leaves it unselected when
+        // a DataSource is set, and the blank text then fails to parse when the cell is left.
+        public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
+        {
+            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+            ComboBox pComboBox = DataGridView.EditingControl as ComboBox;
+            if ((pComboBox != null) && (initialFormattedValue is string))
+            {
+                pComboBox.SelectedIndex = pComboBox.FindStringExact((string)initialFormattedValue);
+            }
+        }
 
         // Converts the provided value into a string representation.
         protected override object GetFormattedValue(object value,

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
 
 namespace MIROLIX.Helpers
 {
@@ -48,11 +49,15 @@ namespace MIROLIX.Helpers
 
         public static ReadOnlyCollection<T> GetBaseValues()
         {
+            // T's members register from its static fields, and T has no static constructor, so
+            // its type initializer is run here first on every runtime.
+            RuntimeHelpers.RunClassConstructor(typeof(T).TypeHandle);
             return m_aValues.AsReadOnly();
         }
 
         public static T GetBaseByKey(int nKey)
         {
+            RuntimeHelpers.RunClassConstructor(typeof(T).TypeHandle);
             foreach (T pValue in m_aValues)
             {
                 if (pValue.Key == nKey)

@@ -256,6 +256,9 @@ namespace MIROLIX.Helpers
             string fullFilename = null;
             try
             {
+                // Reading TraceListener creates and registers the file listener on first use and
+                // after each rotation, so the loop below writes this message to the file as well.
+                TextWriterTraceListener pFileListener = TraceListener;
 
                 // Go through and write all the message to any listeners we have attached to the 
                 // static Trace component of .NET
@@ -288,8 +291,6 @@ namespace MIROLIX.Helpers
                     }
                 }
 
-                // Reading TraceListener also creates and registers the file listener on first use,
-                // so later messages reach the file.
                 if (TraceListener != null)
                 {
                     TraceListener.Flush();

@@ -99,6 +99,15 @@ namespace MIROLIX.Data
             if (Alerts.Contains(pAlert))
             {
                 Alerts.Remove(pAlert);
+                // Detached where addAlert(eType) attached it, so a removed alert passes no events on.
+                if ((m_pProcess != null) && (m_pProcess.DataSet_Source != null))
+                {
+                    m_pProcess.DataSet_Source.AlertEvent -= new MIROLIX_OnAlert(pAlert.onAlert);
+                }
+                if ((m_pProcess != null) && (m_pProcess.DataSet_Dest != null))
+                {
+                    m_pProcess.DataSet_Dest.AlertEvent -= new MIROLIX_OnAlert(pAlert.onAlert);
+                }
             }
         }
 

@@ -1500,10 +1500,21 @@ namespace MIROLIX.Data
                 }
                 //For primary keys!
                 Object[] lKeys = new Object[this.PrimaryKey.Length];
+                int nSourceRow = 0;
                 //Merge DataSource into this DataSet...
                 //CAUTION::: USE SOURCE (THIS) COLUMN POSITION & SOURCE (SYNCFIELD) COLUMN POSITION.
                 foreach (DataRow pSourceRow in dtSource.Rows)
                 {
+                    // Rows before nStartRow, counted from 0 after the sort, are passed over, and
+                    // at most nLimit rows are merged (-1 means no limit).
+                    if (nSourceRow++ < nStartRow)
+                    {
+                        continue;
+                    }
+                    if ((nLimit >= 0) && (nTimesMerged >= nLimit))
+                    {
+                        break;
+                    }
                     // -1 means no limit. A value of 0 stops before the first row, and 5 stops
                     // after five rows have been counted, whether each was added, updated or
                     // missed.
@@ -1518,17 +1529,12 @@ namespace MIROLIX.Data
                         this.SyncProgressNotifier.ProgressComplete(this, "Merge cancelled.");
                         break;
                     }
-                    DataRow[] pRowsToMerge = null;
+                    // One target slot per source row. With destination filters, the UpdateExisting
+                    // branches replace the array with every destination row matching the filter
+                    // string, and each of them is merged.
+                    DataRow[] pRowsToMerge = new DataRow[1];
                     bool bAddNewRowMode = false;
                     bool bDeleteRowMode = false;
-
-                    // With no destination filters there is exactly one target slot per source row.
-                    // With filters, the UpdateExisting branches replace the array with every
-                    // destination row matching the filter string, and each of them is merged.
-                    if ((DataFilters_ForDestination == null) || (DataFilters_ForDestination.Count <= 0))
-                    {
-                        pRowsToMerge = new DataRow[1];
-                    }
 
                     // When updating at the data source, every source row becomes a new local row
                     // whatever the sync type. The change is carried as an added row rather than as
@@ -1668,9 +1674,9 @@ namespace MIROLIX.Data
                     //Keep track of update vs. add-new-row
                     if (SyncUpdateType == eMIROLIX_SyncUpdateType.UpdateExisting)
                     {
-                        // Result 0 means no destination row matched the source key, so nothing was
-                        // updated.
-                        if (!bAddNewRowMode && pRowsToMerge[0] == null)
+                        // Result 0 means no destination row matched the source key or the
+                        // destination filters, so nothing was updated.
+                        if (!bAddNewRowMode && ((pRowsToMerge.Length == 0) || (pRowsToMerge[0] == null)))
                         {
                             FireAlert(eMIROLIX_AlertType.DataUpdate_Dest, 0, ProcessId);
                         }
