@@ -57,8 +57,7 @@ namespace MIROLIX.Helpers
 
         public static T GetBaseByKey(int nKey)
         {
-            RuntimeHelpers.RunClassConstructor(typeof(T).TypeHandle);
-            foreach (T pValue in m_aValues)
+            foreach (T pValue in GetBaseValues())
             {
                 if (pValue.Key == nKey)
                 {

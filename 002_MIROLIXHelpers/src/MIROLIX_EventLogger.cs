@@ -291,9 +291,9 @@ namespace MIROLIX.Helpers
                     }
                 }
 
-                if (TraceListener != null)
+                if (pFileListener != null)
                 {
-                    TraceListener.Flush();
+                    pFileListener.Flush();
                 }
 
                 // If we exceed the size limit, then rename the current file to the next available file

@@ -1648,13 +1648,10 @@ namespace MIROLIX.Data
                     }
 
 
-                    if (pRowsToMerge != null)
+                    int nLength = pRowsToMerge.Length;
+                    for (int i = 0; i < nLength; i++)
                     {
-                        int nLength = pRowsToMerge.Length;
-                        for (int i = 0; i < nLength; i++)
-                        {
-                            _mergeRowValues(pRowsToMerge[i], pSourceRow, pMappings, nTimesMerged);
-                        }
+                        _mergeRowValues(pRowsToMerge[i], pSourceRow, pMappings, nTimesMerged);
                     }
 
                     // The values are merged into the detached NewRow before Rows.Add. Constraints
