@@ -23,6 +23,13 @@ namespace MIROLIX.Tests
         private class RecordingDataSet : MIROLIX_DataSet
         {
             public List<MIROLIX_DataSet_EventArgs> Alerts = new List<MIROLIX_DataSet_EventArgs>();
+            public int FieldListRefreshes;
+            public RecordingDataSet() { }
+            public RecordingDataSet(MIROLIX_DataSource pDataSource) : base(pDataSource) { }
+            public override void refreshFieldList()
+            {
+                FieldListRefreshes++;
+            }
             public override void onAlert(object sender, MIROLIX_DataSet_EventArgs eEventInfo)
             {
                 Alerts.Add(eEventInfo);
@@ -122,7 +129,7 @@ namespace MIROLIX.Tests
             Assert.True(Merge(pProcess));
             Assert.Equal("k1,5;k2,4;", Values(pDest));
             pDest.DataFilters_ForDestination.Clear();
-            pDest.applyDynamicDataFilter_ForDestination(pDest.Columns["Key"], "none");
+            pDest.applyDynamicDataFilter_ForDestination(pDest.Columns["Key"], "it's none");
             Assert.True(Merge(pProcess));
             Assert.Equal(new object[] { 1, 1, 0, 0 }, aResults);
         }
@@ -146,6 +153,16 @@ namespace MIROLIX.Tests
             pDest.applyDynamicDataFilter_ForDestination(pDest.Columns["Qty"], "3");
             Assert.True(Merge(pProcess));
             Assert.Equal("k2,2;", Values(pDest));
+
+            pDest.DataFilters_ForDestination.Clear();
+            pDest.Rows.Add("k'4", "4");
+            pDest.applyDynamicDataFilter_ForDestination(pDest.Columns["Key"], "k'4");
+            Assert.True(Merge(pProcess));
+            Assert.Equal("k2,2;", Values(pDest));
+            pDest.DataFilters_ForDestination.Clear();
+            pDest.Rows.Add("k5", "5");
+            Assert.True(Merge(pProcess));
+            Assert.Equal("", Values(pDest));
         }
 
         [Fact]
@@ -163,6 +180,11 @@ namespace MIROLIX.Tests
             pDest.RejectChanges();
             Assert.True(pDest.beginUpdateMode(eMIROLIX_SyncUpdateType.Overwrite, eMIROLIX_DataSetFilterType.AND));
             Assert.Equal("k1,1;k2,2;", Values(pDest));
+
+            pDest.Rows.Add("k3", "3");
+            pDest.DataFilters.Clear();
+            Assert.True(pDest.beginUpdateMode(eMIROLIX_SyncUpdateType.Overwrite, eMIROLIX_DataSetFilterType.AND));
+            Assert.Equal("", Values(pDest));
         }
 
         [Fact]
@@ -289,6 +311,12 @@ namespace MIROLIX.Tests
             pRead = new MIROLIX_DataSetFilter(pDataSet);
             pRead.fromXml(pXml.DocumentElement);
             Assert.Same(pDataSet.Columns[1], pRead.FilterField);
+
+            pXml.DocumentElement.SetAttribute(MIROLIX_DataSetFilter.XML_ATTRIB_FILTERINDEX, "5");
+            pRead = new MIROLIX_DataSetFilter(pDataSet);
+            pRead.fromXml(pXml.DocumentElement);
+            Assert.Null(pRead.FilterField);
+            Assert.Equal("0", pRead.FilterValue);
         }
 
         [Fact]
@@ -305,10 +333,14 @@ namespace MIROLIX.Tests
             pDest.FireAlert(eMIROLIX_AlertType.DataInsert_Dest, 1, 4);
             Assert.Equal(3, pSource.Alerts.Count);
 
+            pAlert.Condition = "one";
+            pDest.FireAlert(eMIROLIX_AlertType.DataInsert_Dest, 1, 4);
+            Assert.Equal(4, pSource.Alerts.Count);
+
             pProcess.AlertMgr.removeAlert(pAlert);
             Assert.Empty(pProcess.AlertMgr.Alerts);
             pDest.FireAlert(eMIROLIX_AlertType.DataInsert_Dest, 1, 4);
-            Assert.Equal(4, pSource.Alerts.Count);
+            Assert.Equal(5, pSource.Alerts.Count);
         }
 
         [Fact]
@@ -318,6 +350,7 @@ namespace MIROLIX.Tests
             MIROLIX_Alert pAlert = pProcess.AlertMgr.addAlert(eMIROLIX_AlertType.DataDelete_Dest);
             pAlert.AlertName = "Deleted";
             pAlert.Condition = 1;
+            pProcess.AlertMgr.addAlert(eMIROLIX_AlertType.DataInsert_Dest);
             StringWriter pText = new StringWriter();
             using (XmlWriter pWriter = XmlWriter.Create(pText))
             {
@@ -328,10 +361,22 @@ namespace MIROLIX.Tests
 
             MIROLIX_SyncProcess pLoaded = Process(DataSet<MIROLIX_DataSet>("Item"), DataSet<MIROLIX_DataSet>("Item"));
             pLoaded.alertsFromXml(pXml.DocumentElement);
-            MIROLIX_Alert pRead = Assert.Single(pLoaded.AlertMgr.Alerts);
+            Assert.Equal(2, pLoaded.AlertMgr.Alerts.Count);
+            MIROLIX_Alert pRead = pLoaded.AlertMgr.Alerts[0];
             Assert.Equal(eMIROLIX_AlertType.DataDelete_Dest, pRead.AlertType);
             Assert.Equal("Deleted", pRead.AlertName);
             Assert.Equal(1, pRead.Condition);
+            Assert.Equal(eMIROLIX_AlertType.DataInsert_Dest, pLoaded.AlertMgr.Alerts[1].AlertType);
+        }
+
+        [Fact]
+        public void DataSetOfADataSourceRefreshesItsFieldListWhenItsRawDataChanges()
+        {
+            RecordingDataSet pDataSet = new RecordingDataSet(new MIROLIX_DataSource());
+            pDataSet.AutoRefreshFieldList = true;
+            int nRefreshes = pDataSet.FieldListRefreshes;
+            pDataSet.RawDataSet = new DataTable();
+            Assert.Equal(nRefreshes + 1, pDataSet.FieldListRefreshes);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using MIROLIX.Data;
 using MIROLIX.TracerPlus;
 using Xunit;
@@ -12,7 +13,7 @@ namespace MIROLIX.Tests
     public class ProjectTests
     {
         private const string STR_SESSION = "<session index=\"{0}\"><fields><field index=\"0\" name=\"Item\" type=\"1\" />" +
-            "<field index=\"1\" name=\"Qty\" /></fields><general name=\"{1}\" enabled=\"1\" /></session>";
+            "<field index=\"1\" name=\"Qty\" /><field name=\"Note\" /><field name=\"Where\" /></fields><general name=\"{1}\" enabled=\"1\" /></session>";
 
         [Fact]
         public void OpenProjectLoadsItsSessionsAndTheirFields()
@@ -38,6 +39,7 @@ namespace MIROLIX.Tests
             Assert.True(pOrders.Enabled);
             Assert.Equal(eMIROLIX_FieldType.DropDown, pOrders.getFieldByName("Item").FieldType);
             Assert.Equal("Qty", pOrders.getFieldByFieldIndex(1).Name);
+            Assert.Equal("Item,Qty,Note,Where", Names(pOrders));
             Assert.Equal("Returns", pProject.Sessions[1].Name);
             Directory.Delete(sRoot, true);
         }
@@ -65,6 +67,19 @@ namespace MIROLIX.Tests
             Assert.Equal("Field2,New,Field3", Names(pSession));
             Assert.Same(pNew, pSession.getFieldByFieldIndex(1));
             Assert.Equal(3, pSession.addField(-1).FieldIndex);
+
+            pNew.FieldType = eMIROLIX_FieldType.DropDown;
+            StringWriter pText = new StringWriter();
+            using (XmlWriter pWriter = XmlWriter.Create(pText))
+            {
+                pNew.toXml(pWriter);
+            }
+            XmlDocument pXml = new XmlDocument();
+            pXml.LoadXml(pText.ToString());
+            MIROLIX_Field pRead = new MIROLIX_Field();
+            pRead.readXML(pXml.DocumentElement);
+            Assert.Equal("New", pRead.Name);
+            Assert.Equal(eMIROLIX_FieldType.DropDown, pRead.FieldType);
         }
 
         private static string Names(MIROLIX_Session pSession)

@@ -87,9 +87,13 @@ namespace MIROLIX.Data
                 return null;
             }
 
-            // The new ID is one more than the current count, so after a removal the next alert can
-            // repeat an ID still in use; with alerts 1, 2, 3 and 2 removed, the next gets 3.
-            pAlert.ID = Alerts.Count + 1;
+            // The new ID is one more than the highest in use, so with alerts 1, 2, 3 and 2
+            // removed, the next gets 4.
+            pAlert.ID = 1;
+            foreach (MIROLIX_Alert pExisting in Alerts)
+            {
+                pAlert.ID = Math.Max(pAlert.ID, pExisting.ID + 1);
+            }
             Alerts.Add(pAlert);
             return pAlert;
         }
@@ -256,9 +260,9 @@ namespace MIROLIX.Data
                 }
                 else if (Condition is string)
                 {
-                    // Int32.Parse throws on a non-numeric condition string, and the exception
-                    // leaves onAlert uncaught.
-                    if ((int)eEventInfo.Result != Int32.Parse(Condition as string))
+                    // A non-numeric condition string matches no result.
+                    int nCondition;
+                    if (!Int32.TryParse(Condition as string, out nCondition) || ((int)eEventInfo.Result != nCondition))
                     {
                         bRtn = false;
                     }
@@ -277,9 +281,8 @@ namespace MIROLIX.Data
             pXmlDest.WriteStartElement(MIROLIX_Alert_Mgr.XML_ELE_ALERT);
             pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_ALERTID, ID.ToString());
             pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_ALERTNAME, AlertName);
-            // Condition is dereferenced here, so a null condition throws before the element is
-            // closed.
-            pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_CONDITION, Condition.ToString());
+            // A condition that was never set is written empty.
+            pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_CONDITION, Convert.ToString(Condition));
             pXmlDest.WriteAttributeString(MIROLIX_Alert.XML_ATTRIB_ALERTTYPE, AlertType.ToString());
 
             pXmlDest.WriteEndElement();

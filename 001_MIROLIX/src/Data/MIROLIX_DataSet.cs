@@ -153,7 +153,7 @@ namespace MIROLIX.Data
             PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(_handlePropChangedForRawDataObject);
         }
 
-        public MIROLIX_DataSet(MIROLIX_DataSource pParentDataSource)
+        public MIROLIX_DataSet(MIROLIX_DataSource pParentDataSource) : this()
         {
             this.DataSource = pParentDataSource;
         }
@@ -1338,7 +1338,9 @@ namespace MIROLIX.Data
             m_eSyncUpdateType = eUpdateModeType;
             if (this.SyncUpdateType == eMIROLIX_SyncUpdateType.Overwrite)
             {
-                foreach (DataRow pRow in this.Rows)
+                // Select gives a copy of the current rows, so deleting an added row, which takes
+                // it out of Rows, does not break the loop.
+                foreach (DataRow pRow in this.Select())
                 {
                     if (bFiltersAvailable)
                     {
@@ -1463,10 +1465,9 @@ namespace MIROLIX.Data
                             sExpression = sExpression + @" AND ";
                         }
                         MIROLIX_DataSetFilter pFilter = DataFilters_ForDestination[i];
-                        // The filter value is inserted without quotes, so it has to be valid as a
-                        // DataTable expression literal on its own, for example a number.
-                        // _getFilterString_ForDestination quotes its values instead.
-                        sExpression = sExpression + @"[" + pFilter.FilterField.ColumnName + @"]=" + pFilter.FilterValue + "";
+                        // The value is quoted, with its own quotes doubled, as in
+                        // _getFilterString_ForDestination.
+                        sExpression = sExpression + @"[" + pFilter.FilterField.ColumnName + @"]='" + (pFilter.FilterValue ?? "").Replace("'", "''") + "'";
                     }
                     // An empty filter list deletes every row, and those rows' blob files are left
                     // on disk.
@@ -1482,7 +1483,7 @@ namespace MIROLIX.Data
                     }
                     else
                     {
-                        foreach (DataRow pRow in this.Rows)
+                        foreach (DataRow pRow in this.Select())
                         {
                             pRow.Delete();
                         }
@@ -2036,7 +2037,8 @@ namespace MIROLIX.Data
                         sExpression = sExpression + @" AND ";
                     }
                     MIROLIX_DataSetFilter pFilter = DataFilters_ForDestination[i];
-                    sExpression = sExpression + @"[" + pFilter.FilterField.ColumnName + @"]='" + pFilter.FilterValue + "'";
+                    // Quotes in the value are doubled, so O'Brien stays one literal.
+                    sExpression = sExpression + @"[" + pFilter.FilterField.ColumnName + @"]='" + (pFilter.FilterValue ?? "").Replace("'", "''") + "'";
                 }
             }
             catch (Exception pEx)

@@ -476,9 +476,9 @@ namespace MIROLIX.Data
 
             if (FilterField == null)
             {
-                // A negative index means none was saved, so FilterField stays null. An index
-                // beyond the column count would throw from the indexer.
-                if (FieldIndex >= 0)
+                // A negative index means none was saved, and an index beyond the column count names
+                // no column; either way FilterField stays null.
+                if ((FieldIndex >= 0) && (FieldIndex < m_pDataSet.Columns.Count))
                 {
                     FilterField = m_pDataSet.Columns[FieldIndex];
                 }

@@ -23,6 +23,12 @@ namespace MIROLIX.Data
                 }
 
 
+                // The data set shown before is let go, so its events reach this form no more.
+                if (m_pDataSet != null)
+                {
+                    m_pDataSet.DataRefreshComplete -= new DataSet_DataRefresh_Complete(this._handleDataRefreshComplete);
+                    m_pDataSet.RowDeleted -= new System.Data.DataRowChangeEventHandler(this._onGridRowDeleted);
+                }
                 m_pDataSet = value;
                 lblDataSetRecordCount.Text = "(Waiting for refresh)";
 
@@ -195,6 +201,10 @@ namespace MIROLIX.Data
             if ( disposing && ( components != null ) )
             {
                 components.Dispose();
+            }
+            if ( disposing )
+            {
+                DataSet = null;
             }
             base.Dispose( disposing );
         }

@@ -300,8 +300,7 @@ namespace MIROLIX.Data
 
 
 		/// <summary>
-		/// Only index and name are written; the type attribute that readXML reads is not written
-		/// here.
+		/// Writes index, name and field type, the attributes that readXML reads.
 		/// </summary>
 		public void toXml(XmlWriter pXmlDest)
 		{
@@ -309,6 +308,7 @@ namespace MIROLIX.Data
 			{
 				pXmlDest.WriteAttributeString(XML_ATTRIB_INDEX, m_nFieldIndex.ToString());
 				pXmlDest.WriteAttributeString(XML_ATTRIB_NAME, m_sName);
+				pXmlDest.WriteAttributeString(XML_ATTRIB_FIELDTYPE, m_eFieldType.ToString());
 			}
 			pXmlDest.WriteEndElement();
 		}

@@ -601,9 +601,12 @@ namespace MIROLIX.Data
 		{
 			foreach (XmlNode xmlNode in xmlSource.ChildNodes)
 			{
-				// A missing index gives -1, which matches no existing field and is appended at the
-				// end with a new index.
+				// A field without an index is appended after the last one, with the next index.
 				int nIndex = MIROLIX_XmlHelper.AttributeAsInt(xmlNode, MIROLIX_Session_Consts.XML_ATTRIB_INDEX, -1);
+				if (nIndex < 0)
+				{
+					nIndex = (Fields.Count > 0) ? Fields[Fields.Count - 1].FieldIndex + 1 : 0;
+				}
 				MIROLIX_Field pDataField = getFieldByFieldIndex(nIndex);
 
 				if (pDataField == null)
@@ -612,9 +615,10 @@ namespace MIROLIX.Data
 					addField(pDataField);
 				}
 
-				// readXML overwrites the index set above with the attribute value, again -1 when
-				// missing.
+				// readXML reads the index attribute again, -1 when missing, so the index worked out
+				// above is set back.
 				pDataField.readXML(xmlNode);
+				pDataField.FieldIndex = nIndex;
 			}
 		}
 

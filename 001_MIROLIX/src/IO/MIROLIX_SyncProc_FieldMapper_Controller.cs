@@ -39,11 +39,15 @@ namespace MIROLIX.IO
 			}
 			set
 			{
+				// A previously assigned process is let go, so its changes no longer rebind the grid.
+				if (m_pSyncProc != null)
+				{
+					m_pSyncProc.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(_handleSyncProcess_PropertyChanged);
+				}
 				m_pSyncProc = value;
 
 				// Removing before adding keeps a single subscription when the same process is
-				// assigned again; a previously assigned process stays subscribed. SyncProcess must
-				// not be null here.
+				// assigned again. SyncProcess must not be null here.
 				SyncProcess.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(_handleSyncProcess_PropertyChanged);
 				SyncProcess.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(_handleSyncProcess_PropertyChanged);
 

@@ -84,13 +84,14 @@ namespace MIROLIX.IO
       {
         try
           {
+            // Any notification marks the process as changed, even with no listeners or a failing
+            // one. Handler exceptions are swallowed so a failing bound screen cannot stop a
+            // property update.
+            m_bDataChanged = true;
             if ( PropertyChanged != null )
               {
                 PropertyChanged( this , new PropertyChangedEventArgs( sPropertyName ) );
               }
-            // Any notification marks the process as changed, even with no listeners. Handler
-            // exceptions are swallowed so a failing bound screen cannot stop a property update.
-            m_bDataChanged = true;
           }
         catch ( Exception e )
           {
@@ -422,11 +423,11 @@ namespace MIROLIX.IO
               {
               DataColumn pSourceField = null;
               //Get the source field mapping that corresponds to the dest field
-              if ( ( pFilter.FieldIndex - 1 >= 0 ) && ( pFilter.FieldIndex - 1 < this.m_aFieldMappings.Count ) )
+              if ( ( pFilter.FieldIndex - 1 >= 0 ) && ( pFilter.FieldIndex - 1 < this.FieldMappings.Count ) )
                 {
                 // Despite the variable name this is the destination field of the mapping row,
                 // which is then resolved back to its source column.
-                pSourceField = this.m_aFieldMappings[ pFilter.FieldIndex - 1 ].DestField;
+                pSourceField = this.FieldMappings[ pFilter.FieldIndex - 1 ].DestField;
                 }
 
 
@@ -488,7 +489,7 @@ namespace MIROLIX.IO
             else
               {
               DataColumn pDestField = null;
-              if ( ( pFilter.FieldIndex - 1 >= 0 ) && ( pFilter.FieldIndex - 1 < this.m_aFieldMappings.Count ) )
+              if ( ( pFilter.FieldIndex - 1 >= 0 ) && ( pFilter.FieldIndex - 1 < this.FieldMappings.Count ) )
                 {
                 // The 0-based index is matched against source column ordinals, not mapping rows,
                 // while the bounds check above uses the mapping count.
@@ -755,7 +756,7 @@ namespace MIROLIX.IO
       List<DataColumn> aRet = new List<DataColumn>();
       // Insertion sort by source ordinal; equal ordinals go after existing ones, and duplicates
       // are kept. Filter columns are then appended unsorted and only if absent.
-      foreach ( MIROLIX_SyncFieldMapping pFieldMap in m_aFieldMappings )
+      foreach ( MIROLIX_SyncFieldMapping pFieldMap in FieldMappings )
         {
         int i = 0;
         foreach ( DataColumn pCol in aRet )
@@ -791,7 +792,7 @@ namespace MIROLIX.IO
       {
       List<DataColumn> aRet = new List<DataColumn>();
 
-      foreach ( MIROLIX_SyncFieldMapping pFieldMap in m_aFieldMappings )
+      foreach ( MIROLIX_SyncFieldMapping pFieldMap in FieldMappings )
         {
         if ( !aRet.Contains( pFieldMap.DestField ) )
           {
