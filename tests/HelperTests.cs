@@ -100,6 +100,11 @@ namespace MIROLIX.Tests
                 pListener.WriteLine("b");
                 Assert.Equal("ab" + Environment.NewLine, pTextBox.Text);
             }
+            using (TextBox pNoHandle = new TextBox())
+            {
+                new TextBoxTraceListener(pNoHandle).WriteLine("c");
+                Assert.Equal("c" + Environment.NewLine, pNoHandle.Text);
+            }
         }
 
         [Fact]
@@ -148,18 +153,25 @@ namespace MIROLIX.Tests
                 MIROLIX_DataGridComboBoxColumn pCombo = new MIROLIX_DataGridComboBoxColumn();
                 pCombo.DisplayMember = "ColumnName";
                 pCombo.DataSource = new DataColumn[] { pQty };
+                MIROLIX_DataGridComboBoxColumn pByLength = new MIROLIX_DataGridComboBoxColumn();
+                pByLength.DisplayMember = "MaxLength";
+                pByLength.DataSource = pCombo.DataSource;
                 DataGridViewProgressColumn pProgress = new DataGridViewProgressColumn();
                 pProgress.Width = 100;
                 pGrid.Columns.Add(pCombo);
                 pGrid.Columns.Add(pProgress);
+                pGrid.Columns.Add(pByLength);
                 pGrid.Size = new Size(300, 100);
                 pForm.Controls.Add(pGrid);
                 pForm.Show();
-                pGrid.Rows.Add(pQty, 100);
+                pGrid.Rows.Add(pQty, 100, pQty);
 
                 DataGridViewCell pCell = pGrid.Rows[0].Cells[0];
                 Assert.Equal("Qty", pCell.FormattedValue);
                 Assert.Same(pQty, pCell.ParseFormattedValue("Qty", pCell.InheritedStyle, null, null));
+                pCell = pGrid.Rows[0].Cells[2];
+                Assert.Equal("-1", pCell.FormattedValue);
+                Assert.Same(pQty, pCell.ParseFormattedValue("-1", pCell.InheritedStyle, null, null));
 
                 Rectangle pBounds = pGrid.GetCellDisplayRectangle(1, 0, false);
                 using (Bitmap pImage = new Bitmap(pGrid.Width, pGrid.Height))

@@ -78,14 +78,14 @@ namespace MIROLIX.Helpers
             {
                 // The descriptor is looked up once and cached in displayProp; later changes to
                 // DisplayMember or ValueType are not picked up. Without a list manager it comes
-                // from ValueType's properties.
+                // from ValueType's properties, and with neither there is none.
                 if (ListManager == null && ValueType != null)
                 {
                     if (displayProp == null)
                         displayProp = TypeDescriptor.GetProperties
                                       (ValueType).Find(DisplayMember, true);
                 }
-                else
+                else if (ListManager != null)
                 {
                     // Checks whether the object has been initialized already.
                     if (displayProp == null)
@@ -122,11 +122,12 @@ namespace MIROLIX.Helpers
             if (value == null || value == cellStyle.DataSourceNullValue)
                 return "";
             // Null, the style's DataSourceNullValue (compared by reference) and a missing display
-            // property all show as an empty string.
+            // property all show as an empty string. A display value of another type, such as a
+            // number, shows as its text.
             if (DisplayProp == null)
                 return "";
             
-            return DisplayProp.GetValue(value);
+            return Convert.ToString(DisplayProp.GetValue(value));
         }
 
         // Converts the string representation into the actual item in the list.
@@ -159,7 +160,7 @@ namespace MIROLIX.Helpers
                 // becomes the cell value. With no match, the base parser is used.
                 foreach (object item in Items)
                 {
-                    if ((string)DisplayProp.GetValue(item) == (string)formattedValue)
+                    if (Convert.ToString(DisplayProp.GetValue(item)) == (string)formattedValue)
                     {
                         return item;
                     }
@@ -169,7 +170,7 @@ namespace MIROLIX.Helpers
             {
                 foreach (object item in ListManager.List)
                 {
-                    if ((string)DisplayProp.GetValue(item) == (string)formattedValue)
+                    if (Convert.ToString(DisplayProp.GetValue(item)) == (string)formattedValue)
                     {
                         return item;
                     }

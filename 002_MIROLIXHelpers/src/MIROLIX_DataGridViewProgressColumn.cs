@@ -37,8 +37,7 @@ namespace MIROLIX.Helpers
 		public DataGridViewProgressCell()
 			:base()
 		{
-            // Values are read back with an unboxing cast to int, so anything else throws, and the
-            // catch leaves the cell unpainted.
+            // Values are read back through Convert.ToInt32, so any numeric type is painted.
             this.ValueType = typeof(int);
 		}
 
@@ -58,7 +57,7 @@ namespace MIROLIX.Helpers
                 }
                 // Only paint if we have atleast 1 row
                 if (DataGridView.Rows.Count == 0) return;
-                int progress = (int)value;
+                int progress = Convert.ToInt32(value);
                 // For example, 50 becomes 0.5.
                 float percentage = ((float)progress / 100.0f); // Need to convert to float before division; otherwise C# returns int which is 0 for anything but 100%.
                 SolidBrush cellBackground = new SolidBrush(cellStyle.BackColor);
@@ -78,7 +77,10 @@ namespace MIROLIX.Helpers
                     {
                         nWidth = 1;
                     }
-                    g.FillRectangle(new LinearGradientBrush(new Rectangle(cellBounds.X + 2, cellBounds.Y + 2, nWidth, cellBounds.Height - 4), Color.AliceBlue, Color.LightSteelBlue, barStyle), cellBounds.X + 2, cellBounds.Y + 2, nWidth, cellBounds.Height - 4);
+                    using (LinearGradientBrush pBarBrush = new LinearGradientBrush(new Rectangle(cellBounds.X + 2, cellBounds.Y + 2, nWidth, cellBounds.Height - 4), Color.AliceBlue, Color.LightSteelBlue, barStyle))
+                    {
+                        g.FillRectangle(pBarBrush, cellBounds.X + 2, cellBounds.Y + 2, nWidth, cellBounds.Height - 4);
+                    }
                     g.DrawString(progress.ToString() + "%", cellStyle.Font, textProgress, cellBounds.X + 6, cellBounds.Y + 4);
                 }
                 else
@@ -87,13 +89,19 @@ namespace MIROLIX.Helpers
                     // SelectionForeColor so the text stays readable on the selection background.
                     if ((DataGridView.CurrentRow != null) && (DataGridView.CurrentRow.Index == rowIndex))
                     {
-                        g.DrawString(progress.ToString() + "%", cellStyle.Font, new SolidBrush(cellStyle.SelectionForeColor), cellBounds.X + 6, cellBounds.Y + 4);
+                        using (SolidBrush pSelectedBrush = new SolidBrush(cellStyle.SelectionForeColor))
+                        {
+                            g.DrawString(progress.ToString() + "%", cellStyle.Font, pSelectedBrush, cellBounds.X + 6, cellBounds.Y + 4);
+                        }
                     }
                     else
                     {
                         g.DrawString(progress.ToString() + "%", cellStyle.Font, textColorBrush, cellBounds.X + 6, cellBounds.Y + 4);
                     }
                 }
+                cellBackground.Dispose();
+                textColorBrush.Dispose();
+                textProgress.Dispose();
             }
             catch { }
         }

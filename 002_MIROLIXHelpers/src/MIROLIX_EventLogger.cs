@@ -85,11 +85,15 @@ namespace MIROLIX.Helpers
                 // The listener joins the process-wide Trace.Listeners, so every Trace call in the
                 // program also reaches the log file, and AutoFlush is switched on for all
                 // listeners.
-                if ((m_pTraceListener == null) && (LogFileStream != null))
+                // Made under the logger's lock, so two threads logging at once register one.
+                lock (m_lEventLoggerLock)
                 {
-                    m_pTraceListener = new TextWriterTraceListener(LogFileStream);
-                    Trace.Listeners.Add(m_pTraceListener);
-                    Trace.AutoFlush = true;
+                    if ((m_pTraceListener == null) && (LogFileStream != null))
+                    {
+                        m_pTraceListener = new TextWriterTraceListener(LogFileStream);
+                        Trace.Listeners.Add(m_pTraceListener);
+                        Trace.AutoFlush = true;
+                    }
                 }
                 return m_pTraceListener;
             }
@@ -264,31 +268,38 @@ namespace MIROLIX.Helpers
                 // static Trace component of .NET
                 foreach (TraceListener trace in Trace.Listeners)
                 {
-                    if (trace != null)
+                    // A listener that fails, such as one closed by a rotation on another thread,
+                    // does not keep the message from the others or skip the size check below.
+                    try
                     {
-                        // Thread-safe listeners are written directly. The others are written under
-                        // m_lEventLoggerLock with Trace.UseGlobalLock switched on for the write;
-                        // the lock only orders callers of this logger.
-                        if (trace.IsThreadSafe)
+                        if (trace != null)
                         {
-                            trace.WriteLine(sMessage);
-                            trace.Flush();
-                        }
-                        else
-                        {
-                            // Because some trace components are not thread safe, we have to lock and handle a 
-                            // trace use that is not multi-threaded.
-                            lock (m_lEventLoggerLock)
+                            // Thread-safe listeners are written directly. The others are written under
+                            // m_lEventLoggerLock with Trace.UseGlobalLock switched on for the write;
+                            // the lock only orders callers of this logger.
+                            if (trace.IsThreadSafe)
                             {
-                                Trace.UseGlobalLock = true;
                                 trace.WriteLine(sMessage);
                                 trace.Flush();
-                                // UseGlobalLock is process-wide, and after each such write it is
-                                // left false whatever it was before.
-                                Trace.UseGlobalLock = false;
+                            }
+                            else
+                            {
+                                // Because some trace components are not thread safe, we have to lock and handle a 
+                                // trace use that is not multi-threaded.
+                                lock (m_lEventLoggerLock)
+                                {
+                                    Trace.UseGlobalLock = true;
+                                    trace.WriteLine(sMessage);
+                                    trace.Flush();
+                                    // UseGlobalLock is process-wide, and after each such write it is
+                                    // left false whatever it was before.
+                                    Trace.UseGlobalLock = false;
+                                }
                             }
                         }
                     }
+                    catch (Exception)
+                    { }
                 }
 
                 if (pFileListener != null)
@@ -299,31 +310,20 @@ namespace MIROLIX.Helpers
                 // If we exceed the size limit, then rename the current file to the next available file
                 if (LogFileInfo.Length > LONG_MEGABYTES)
                 {
-                    // Every registered listener is closed, not only the log file's, and a failure
-                    // in one does not stop the others.
-                    foreach (TraceListener trace in Trace.Listeners)
-                    {
-                        try
-                        {
-                            if (trace != null)
-                            {
-                                trace.Close();
-                            }
-                        }
-                        catch (Exception)
-                        { }
-                    }
+                    // Only this logger's file listener is closed; the listeners of other loggers
+                    // and components go on working.
+                    pFileListener.Close();
 
                     fullFilename = LogFilepath + Path.GetFileNameWithoutExtension(LogFilename) + DateTime.Now.ToString(DATETIME_FORMAT) + ".txt";
 
                     // The stream must be closed before File.Move, because the rename fails while
                     // this process still holds the file open.
                     LogFileStream.Close();
-                    System.IO.File.Move(LogFilenameWithPath, fullFilename);
                     // Clearing both fields makes the next access open a new file under the
-                    // original name and register a new listener.
+                    // original name and register a new listener, even when the rename fails.
                     m_pFileStream = null;
                     m_pTraceListener = null;
+                    System.IO.File.Move(LogFilenameWithPath, fullFilename);
                 }
             }
             catch (Exception)

@@ -19,14 +19,22 @@ namespace MIROLIX.Helpers
 
         public override void Write(string sMessage)
         {
-            // Invoke runs SendString on the textbox's UI thread and blocks the caller until it
-            // returns. It throws if the textbox handle does not exist yet.
-            m_pTextBoxControl.Invoke(m_dInvokeWrite, new object[] { sMessage });
+            // From another thread, Invoke runs SendString on the textbox's UI thread and blocks the
+            // caller until it returns. Without a handle, before the textbox is shown or after it
+            // is disposed, no thread owns it and the text is appended here.
+            if (m_pTextBoxControl.InvokeRequired)
+            {
+                m_pTextBoxControl.Invoke(m_dInvokeWrite, new object[] { sMessage });
+            }
+            else
+            {
+                SendString(sMessage);
+            }
         }
 
         public override void WriteLine(string sMessage)
         {
-            m_pTextBoxControl.Invoke(m_dInvokeWrite, new object[] { sMessage + Environment.NewLine });            
+            Write(sMessage + Environment.NewLine);
         }
 
         private void SendString(string sMessage)
