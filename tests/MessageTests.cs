@@ -62,8 +62,8 @@ namespace MIROLIX.Tests
             Assert.Equal(3, pStatus.ServerStatus.ClientCount);
 
             TPC_Msg_Error pError = new TPC_Msg_Error(m_pOwner);
-            pError.ErrorMessage = "bad <thing>";
-            Assert.Equal("bad <thing>", RoundTrip<TPC_Msg_Error>(pError).ErrorMessage);
+            pError.ErrorMessage = "bad <thing>\r\non two lines";
+            Assert.Equal("bad <thing>\r\non two lines", RoundTrip<TPC_Msg_Error>(pError).ErrorMessage);
 
             TPC_Msg_BeginSyncResponse pBegin = new TPC_Msg_BeginSyncResponse(m_pOwner);
             pBegin.ProcessCount = 4;
@@ -122,6 +122,16 @@ namespace MIROLIX.Tests
             MIROLIX_SyncProcessSortBy pSortByRead = Assert.Single(pRead.SyncSortBys);
             Assert.Equal(1, pSortByRead.FieldIndex);
             Assert.Equal(eMIROLIX_SortBy.sbSortDescending, pSortByRead.SortType);
+
+            pRead = new TPC_Msg_SyncRequest(m_pOwner);
+            pRead.load(System.Text.Encoding.ASCII.GetBytes("<msg type=\"001\" id=\"001\"><md><filters flt_type=\"OR\" /><lms></lms>" +
+                "<fld_ovrds><fld_ovrd proc_id=\"9\" /></fld_ovrds><sbys><sb f_idx=\"2\" /></sbys><proc_id>9</proc_id></md></msg>"), -1);
+            Assert.True(pRead.processMessage());
+            Assert.Empty(pRead.SyncFilters);
+            Assert.Empty(pRead.SyncLimits);
+            Assert.Empty(pRead.SyncFieldOverrides);
+            Assert.Equal(2, Assert.Single(pRead.SyncSortBys).FieldIndex);
+            Assert.Equal(9, pRead.ProcessID);
         }
 
         [Fact]
@@ -176,34 +186,60 @@ namespace MIROLIX.Tests
             Assert.Equal(2, pRequestRead.SessionIndex);
             Assert.Equal(25, pRequestRead.RecordsPerMsg);
             Assert.Equal("Item", Assert.Single(pRequestRead.SyncFields).ColumnName);
+            pRequest = new TPC_Msg_DataRequest(m_pOwner);
+            pRequest.SyncUpdateType = eMIROLIX_SyncUpdateType.DeleteExisting;
+            pRequest.addUpdateField("Key");
+            pRequestRead = RoundTrip<TPC_Msg_DataRequest>(pRequest);
+            Assert.Equal(eMIROLIX_SyncUpdateType.DeleteExisting, pRequestRead.SyncUpdateType);
+            Assert.Empty(pRequestRead.SyncFields);
 
             TPC_Msg_DataResponse pResponse = new TPC_Msg_DataResponse(m_pOwner);
             pResponse.addSyncField("Field1", 1, eMIROLIX_ColExtendedProps_TPDataTypes.Text);
-            pResponse.addSyncField("Field2", 2, eMIROLIX_ColExtendedProps_TPDataTypes.Text);
+            pResponse.addSyncField("Field2", 2, eMIROLIX_ColExtendedProps_TPDataTypes.Image);
             pResponse.TotalRecords = 8;
             TPC_Msg_DataResponse pResponseRead = RoundTrip<TPC_Msg_DataResponse>(pResponse);
             Assert.Equal(8, pResponseRead.TotalRecords);
             Assert.Equal("Field2", pResponseRead.SyncTable.Columns[1].ColumnName);
+            Assert.Equal(2, pResponseRead.SyncTable.Columns[1].ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX]);
+            Assert.Equal(eMIROLIX_ColExtendedProps_TPDataTypes.Image, pResponseRead.SyncTable.Columns[1].ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE]);
 
             TPC_Msg_DataRecords pRecords = new TPC_Msg_DataRecords(m_pOwner);
             pRecords.DataRows.Columns.Add("Item");
-            pRecords.DataRows.Columns.Add("Note");
-            pRecords.SyncFields.Add(pRecords.DataRows.Columns[0]);
-            pRecords.SyncFields.Add(pRecords.DataRows.Columns[1]);
-            pRecords.DataRows.Rows.Add("a & b", "");
-            pRecords.DataRows.Rows.Add("c", "d");
+            pRecords.DataRows.Columns.Add("Photo").ExtendedProperties.Add(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE, eMIROLIX_ColExtendedProps_TPDataTypes.Image);
+            pRecords.DataRows.Columns[1].ExtendedProperties.Add(MIROLIX_DataSet.COL_EXTENDEDPROP_ODBCDATATYPE, eMIROLIX_ColExtendedProps_ODBCDataTypes.Binary);
+            pRecords.DataRows.Columns.Add("Qty", typeof(int));
+            foreach (DataColumn pColumn in pRecords.DataRows.Columns)
+            {
+                pRecords.SyncFields.Add(pColumn);
+            }
+            pRecords.DataRows.Rows.Add("a & b", "AQID", 7);
+            pRecords.DataRows.Rows.Add("c", "CQ==", null);
             pRecords.RecordsInMessage = 2;
             TPC_Msg_DataRecords pRecordsRead = RoundTrip<TPC_Msg_DataRecords>(pRecords);
             Assert.Equal(2, pRecordsRead.RecordsInMessage);
-            Assert.Equal(new object[] { "a & b", "" }, pRecordsRead.DataRows.Rows[0].ItemArray);
-            Assert.Equal(new object[] { "c", "d" }, pRecordsRead.DataRows.Rows[1].ItemArray);
+            Assert.Equal(new object[] { "a & b", "AQID", "7" }, pRecordsRead.DataRows.Rows[0].ItemArray);
+            Assert.Equal(new object[] { "c", "CQ==", "" }, pRecordsRead.DataRows.Rows[1].ItemArray);
+            pRecords.UpdateFields.Add("Qty");
+            pRecords.RawStreamData = null;
+            pRecords.createMessage();
+            Assert.Contains("<updatefields><fld f_idx=\"2\">7</fld></updatefields>", pRecords.getRawMessageAsString());
 
             TPC_Msg_DeleteData pDelete = new TPC_Msg_DeleteData(m_pOwner);
             pDelete.SessionIndex = 3;
             pDelete.DropDownFieldIndex = 1;
+            pDelete.FilterType = eMIROLIX_DataSetFilterType.OR;
+            MIROLIX_DataSetFilter pFilter = new MIROLIX_DataSetFilter();
+            pFilter.FieldIndex = 2;
+            pFilter.ComparisonOperator = eMIROLIX_ComparisonOperator.Less_Than;
+            pFilter.FilterValue = "5";
+            pDelete.DataFilters.Add(pFilter);
             TPC_Msg_DeleteData pDeleteRead = RoundTrip<TPC_Msg_DeleteData>(pDelete);
             Assert.Equal(3, pDeleteRead.SessionIndex);
             Assert.Equal(1, pDeleteRead.DropDownFieldIndex);
+            Assert.Equal(eMIROLIX_DataSetFilterType.OR, pDeleteRead.FilterType);
+            MIROLIX_DataSetFilter pFilterRead = Assert.Single(pDeleteRead.DataFilters);
+            Assert.Equal(new object[] { 2, eMIROLIX_ComparisonOperator.Less_Than, "5" },
+                new object[] { pFilterRead.FieldIndex, pFilterRead.ComparisonOperator, pFilterRead.FilterValue });
         }
 
         [Fact]

@@ -123,6 +123,25 @@ namespace MIROLIX.Tests
         }
 
         [Fact]
+        public void LivePushFailsWhenTheDataResponseCannotBeSent()
+        {
+            // The server closes each connection as soon as it has asked for the data.
+            m_pServer.ClientDataSent += delegate (object sender, TcpClient pConnection, byte[] pData, int nDataLen)
+            {
+                string sSent = System.Text.Encoding.ASCII.GetString(pData, 0, nDataLen);
+                if (sSent.StartsWith("<msg ") && sSent.Contains("id=\"020\""))
+                {
+                    pConnection.Close();
+                }
+            };
+            MIROLIX_LiveDataSet pClient = NewClient("dev-10");
+            Assert.False(pClient.sendDataTable(Table("apple", "3"), true));
+            pClient.DataStore = Table("pear", "2");
+            Assert.False(pClient.sendDataTable());
+            Assert.False(pClient.LoggedIn);
+        }
+
+        [Fact]
         public void LoginKeepsTheDeviceAndLogoutStopsItAndClosesTheConnection()
         {
             MIROLIX_LiveDataSet pClient = NewClient("dev-2");
@@ -222,6 +241,11 @@ namespace MIROLIX.Tests
             Assert.NotSame(pOldListener, m_pServer.TCPListener);
             WaitForListener(m_pServer.ListenPort);
             Assert.True(NewClient("dev-7").loginToTPCServer());
+
+            MIROLIX_SocketServer pSecond = new MIROLIX_SocketServer(false);
+            pSecond.ListenIPAddress = IPAddress.Loopback;
+            pSecond.ListenPort = m_pServer.ListenPort;
+            Assert.False(pSecond.startServer());
         }
 
         [Fact]

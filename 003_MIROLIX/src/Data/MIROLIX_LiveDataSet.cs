@@ -348,6 +348,10 @@ namespace MIROLIX.Data
                         }
                     }
                 }
+                else
+                {
+                    throw new Exception("Failed sending the data response.");
+                }
             }
             catch (Exception pEx)
             {
@@ -417,9 +421,10 @@ namespace MIROLIX.Data
                     // Possibly the tablet no longer requires registration
                     if (pReceived != null && pReceived.MessageID == eTPC_MsgID.SyncComplete)
                     {
+                        // Logged out first, so the reason below is not replaced by "Logged out.".
+                        logoutOfTPCServer();
                         LastLoginResult = false;
                         LastLoginResultMessage = "Failed, check registration and log for details (2).";
-                        logoutOfTPCServer();
                         m_bInSend = false;
                         return false;
                     }
@@ -528,6 +533,10 @@ namespace MIROLIX.Data
 							logoutOfTPCServer();
 						}
 					}
+				}
+				else
+				{
+					throw new Exception("Failed sending the data response.");
 				}
 			}
 			catch (Exception pEx)

@@ -349,8 +349,10 @@ namespace MIROLIX.Net
                 }
 
                 // A fresh listener is created on every start because a stopped TcpListener is not
-                // reused here and the address or port may have changed.
+                // reused here and the address or port may have changed. It is started here, so a
+                // bind failure such as a port in use makes startServer report failure.
                 this.TCPListener = new TcpListener(this.ListenIPAddress, this.ListenPort);
+                this.TCPListener.Start();
 
                 this.TerminateListenerThread = false;
                 if (this.ListenThread != null)
@@ -517,9 +519,7 @@ namespace MIROLIX.Net
         {
             try
             {
-                // Start runs on this thread, so a bind failure such as a port in use is only
-                // logged here and startServer still reports success.
-                this.TCPListener.Start();
+                // startServer has already started the listener.
                 while (this.TerminateListenerThread == false)
                 {
                     TcpClient pNewClient = null;
@@ -596,8 +596,17 @@ namespace MIROLIX.Net
                     }
 
                     // Each event carries one raw read of up to 4096 bytes, not a whole message; a
-                    // message may be split across events or several may share one.
-                    this.FireClientDataReceived(pTCPClient, pReadBuffer, nDataLen);                   
+                    // message may be split across events or several may share one. A handler
+                    // that throws ends this client's loop like a read error.
+                    try
+                    {
+                        this.FireClientDataReceived(pTCPClient, pReadBuffer, nDataLen);
+                    }
+                    catch (Exception pSSException)
+                    {
+                        this.EventLogger.logException(pSSException);
+                        break;
+                    }
                 }
 
                 // The close event is raised only after the client is already closed, so handlers

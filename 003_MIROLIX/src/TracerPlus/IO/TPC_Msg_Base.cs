@@ -308,9 +308,10 @@ namespace MIROLIX.TracerPlus.IO
                 ws.Indent = false;
                 ws.IndentChars = "";
                 // No indentation or newlines keeps the output byte count fixed to the content,
-                // matching the length sent in the header.
+                // matching the length sent in the header. Line breaks inside values are kept as
+                // character references, so they reach the reader unchanged.
                 ws.NewLineChars = "";
-                ws.NewLineHandling = NewLineHandling.Replace;
+                ws.NewLineHandling = NewLineHandling.Entitize;
                 ws.OmitXmlDeclaration = true;
                 ws.ConformanceLevel = ConformanceLevel.Fragment;
                 ws.Encoding = System.Text.Encoding.ASCII;

@@ -338,9 +338,7 @@ namespace MIROLIX.TracerPlus.IO
 
                         // What are the fields that we are updating?
                         dataColumn = null;
-                        // nColumnIndex and sData are not reset for each update field, so if a
-                        // field name is not found in DataRows the previous field's index and value
-                        // are written again.
+                        // An update field whose name is not found in DataRows is left out.
                         nColumnIndex = 0;
                         sData = "";
                         
@@ -366,13 +364,16 @@ namespace MIROLIX.TracerPlus.IO
                                         nColumnIndex = DataRows.Columns[dataColumn.ColumnName].Ordinal;
                                     }     
                                 }
+                                else
+                                {
+                                    continue;
+                                }
 
                                 if(nColumnIndex >= 0)
                                 {
-                                    // The "as string" cast gives null for non-string column types
-                                    // and for DBNull; WriteString(null) then writes an empty
-                                    // element.
-                                    sData = dataRow[dataColumn] as string;
+                                    // Values of any type are sent as their text; DBNull gives an
+                                    // empty element.
+                                    sData = Convert.ToString(dataRow[dataColumn]);
                                 }
                     
                                 xmlMsg.WriteStartElement(TPC_Constants.DATARECORDS_RECORD_RECORD_FIELD);
@@ -428,8 +429,8 @@ namespace MIROLIX.TracerPlus.IO
                             }
                             else
                             {
-                                // normal data...
-                                sData = dataRow[dataColumn] as string;
+                                // normal data, of any type, as its text...
+                                sData = Convert.ToString(dataRow[dataColumn]);
 
                                 xmlMsg.WriteStartElement(TPC_Constants.DATARECORDS_RECORD_RECORD_FIELD);
                                 xmlMsg.WriteAttributeString(TPC_Constants.DATARECORDS_RECORD_FIELD_INDEX, nColumnIndex.ToString());
@@ -824,8 +825,9 @@ namespace MIROLIX.TracerPlus.IO
                                 sDataType = xmlRecords.GetAttribute(TPC_Constants.DATARECORDS_RECORD_FIELD_DATATYPE);
                             }
                             xmlRecords.Read();
-                            // A typed field holding CDATA keeps its raw CDATA text as the value.
-                            if ((xmlRecords.NodeType == XmlNodeType.CDATA) &&
+                            // A typed field holding CDATA or text (base64) keeps that text as the
+                            // value.
+                            if (((xmlRecords.NodeType == XmlNodeType.CDATA) || (xmlRecords.NodeType == XmlNodeType.Text)) &&
                                 (sDataType != null))
                             {
                                 nDataType = int.Parse(sDataType);
@@ -837,13 +839,12 @@ namespace MIROLIX.TracerPlus.IO
                             }
                             else if (sDataType != null)
                             {
-                                // A typed field that is not CDATA (base64) is counted but left
-                                // null in the row. bSkip stops the sibling read, so the next loop
-                                // pass looks at whatever node the reader is now on.
+                                // A typed field without content is counted but left null in the
+                                // row. bSkip stops the sibling read, so the next loop pass looks
+                                // at whatever node the reader is now on.
                                 nDataType = int.Parse(sDataType);
                                 eDataType = (eMIROLIX_ColExtendedProps_TPDataTypes)nDataType;
 
-                                // this is a base 64 encoded value...
                                 bSkip = true;
                             }
                             else

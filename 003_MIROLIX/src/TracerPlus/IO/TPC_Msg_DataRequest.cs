@@ -347,15 +347,22 @@ namespace MIROLIX.TracerPlus.IO
                         this.SyncDirection = eTPC_SyncDirection.FromServer;
                         
                         
-                        // The reader skips syncut here: the next step searches forward for dttype,
-                        // so the update type is never restored on this side.
                         string syncdir = XMLReader.ReadElementString("syncdir");
                         this.SyncDirection = (eTPC_SyncDirection)Convert.ToInt32(syncdir);
                     }
                     catch (Exception) { this.SyncDirection = eTPC_SyncDirection.FromServer; }
+
+                    // The update type follows; a missing or non-numeric value leaves it as it is.
+                    try
+                    {
+                        string syncut = XMLReader.ReadElementString("syncut");
+                        this.SyncUpdateType = (eMIROLIX_SyncUpdateType)Convert.ToInt32(syncut);
+                    }
+                    catch (Exception) { }
                 }
 
-                if (bSyncRequestSuccess)
+                // The reader is normally on dttype already; otherwise it searches forward for it.
+                if (bSyncRequestSuccess && !XMLReader.Name.Equals("dttype"))
                     bSyncRequestSuccess = XMLReader.ReadToFollowing("dttype");
 
 
@@ -423,7 +430,8 @@ namespace MIROLIX.TracerPlus.IO
 
                 if (bSyncRequestSuccess)
                 {
-                    for (bool bRead = XMLReader.ReadToFollowing("fn"); bRead == true; bRead = XMLReader.ReadToNextSibling("fn"))//FN
+                    // Only the fields inside flds are sync fields; an empty flds gives none.
+                    for (bool bRead = XMLReader.ReadToDescendant("fn"); bRead == true; bRead = XMLReader.ReadToNextSibling("fn"))//FN
                     {
                         if (!bRead)
                             break;

@@ -128,9 +128,15 @@ namespace MIROLIX.TracerPlus.IO
                 pWriter.WriteStartElement("flds");
                 foreach (DataColumn temp in this.SyncTable.Columns)
                 {                
-                    // Only column names are written; the f_idx and dtype attributes that
-                    // processMessage reads are not produced here.
-                    pWriter.WriteElementString("fn", temp.ColumnName);
+                    // The field index and data type that addSyncField stored go out as the f_idx
+                    // and dtype attributes that processMessage reads.
+                    pWriter.WriteStartElement("fn");
+                    if (temp.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX))
+                        pWriter.WriteAttributeString("f_idx", temp.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX].ToString());
+                    if (temp.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE))
+                        pWriter.WriteAttributeString("dtype", Convert.ToInt32(temp.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE]).ToString());
+                    pWriter.WriteString(temp.ColumnName);
+                    pWriter.WriteEndElement();
                 }
 
                 #endregion //fields
@@ -186,9 +192,13 @@ namespace MIROLIX.TracerPlus.IO
 
                 if (bSuccess)//OPTS
                 {
-                    // The data table type is consumed only to move the reader forward;
-                    // TPDataTableType keeps its current value.
+                    // A missing or non-numeric data table type gives Session.
                     string temp = XMLReader.ReadElementString("dttype");
+                    try
+                    {
+                        this.TPDataTableType = (eTPC_TPDataTableType)Convert.ToInt32(temp);
+                    }
+                    catch (Exception) { this.TPDataTableType = eTPC_TPDataTableType.Session; }
 
                     // These reads depend on the exact order createMessage writes the options; a
                     // name mismatch throws and the default is used.

@@ -247,6 +247,20 @@ namespace MIROLIX.TracerPlus.IO
                     {
                         DropDownFieldIndex = -1;
                     }
+                    // The row filters follow. The message carries no data set, so each filter
+                    // keeps its field index and leaves its column to the receiver.
+                    if (XMLReader.Name.Equals(TPC_Constants.FILTER_FIELDS))
+                    {
+                        FilterType = (eMIROLIX_DataSetFilterType)MIROLIX_GenHelper.StringAsEnum(XMLReader.GetAttribute(TPC_Constants.FILTER_TYPE), typeof(eMIROLIX_DataSetFilterType), FilterType);
+                        XmlDocument xmlFilters = new XmlDocument();
+                        xmlFilters.LoadXml(XMLReader.ReadOuterXml());
+                        foreach (XmlNode xmlFilter in xmlFilters.DocumentElement.ChildNodes)
+                        {
+                            MIROLIX_DataSetFilter pFilter = new MIROLIX_DataSetFilter(new MIROLIX_DataSet());
+                            pFilter.fromXml(xmlFilter);
+                            DataFilters.Add(pFilter);
+                        }
+                    }
                 }
 
                 // Success is reported even when some elements were missing; only an exception

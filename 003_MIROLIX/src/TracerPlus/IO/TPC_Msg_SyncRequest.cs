@@ -278,6 +278,8 @@ namespace MIROLIX.TracerPlus.IO
                     if(XMLReader.Name.Equals("iscradled"))
                     {
                         string sVal = XMLReader.ReadElementString("iscradled");
+                        // ReadElementString has already moved to the next node, whatever the value.
+                        bNoRead = true;
                         try
                         {
                             // An unrecognised value makes Convert.ToBoolean throw, and the empty
@@ -289,7 +291,6 @@ namespace MIROLIX.TracerPlus.IO
                                 this.IsCradled = Convert.ToBoolean(sVal);
                             }
                             bRetVal = true;
-                            bNoRead = true;
                         }
                         catch
                         {}
@@ -337,9 +338,9 @@ namespace MIROLIX.TracerPlus.IO
                             this.m_eFilterType = eMIROLIX_DataSetFilterType.OR;
                         }
                         // The inner break is never reached, since the loop condition already
-                        // checks bNoRead. ReadToFollowing goes to the first filter anywhere after
-                        // this point, not only inside filters.
-                        for(bNoRead = XMLReader.ReadToFollowing("filter"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("filter"))
+                        // checks bNoRead. ReadToDescendant finds a filter only inside filters, so
+                        // an empty filters element gives none.
+                        for(bNoRead = XMLReader.ReadToDescendant("filter"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("filter"))
                         {
                             if(!bNoRead) break;
                             string sProfID = XMLReader.GetAttribute("prof_id");
@@ -425,7 +426,7 @@ namespace MIROLIX.TracerPlus.IO
                     {
                         // sr is the start row and rc the row count. Either one becomes -1 when it
                         // is missing or bad.
-                        for(bNoRead = XMLReader.ReadToFollowing("lm"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("lm"))
+                        for(bNoRead = XMLReader.ReadToDescendant("lm"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("lm"))
                         {
                             if(!bNoRead) break;
                             string sProfID = XMLReader.GetAttribute("prof_id");
@@ -492,7 +493,7 @@ namespace MIROLIX.TracerPlus.IO
 
                         bool bTmp = false;
                         string sVal = "";
-                        bTmp = XMLReader.ReadToFollowing("fld_ovrd");
+                        bTmp = XMLReader.ReadToDescendant("fld_ovrd");
                         for (; bTmp; bTmp = XMLReader.ReadToNextSibling("fld_ovrd"))
                         {
                             if (!bTmp) break;
@@ -522,20 +523,19 @@ namespace MIROLIX.TracerPlus.IO
                             // This uses the same bTmp as the outer loop, and the inner loop runs
                             // until bTmp is false. The outer loop condition then re-evaluates
                             // ReadToNextSibling from wherever the reader is.
-                            bTmp = XMLReader.ReadToFollowing("fn");
-                            // nIdx is set once per fld_ovrd and not reset for each fn. An fn
-                            // without f_idx takes the index from the fn before it, or -1 for the
-                            // first one. Here int.Parse is not guarded, so a bad f_idx aborts the
-                            // whole parse.
+                            bTmp = XMLReader.ReadToDescendant("fn");
+                            // An fn with a missing or bad f_idx gets -1, like every other
+                            // attribute.
                             int nIdx = -1;
                             for (; bTmp; bTmp = XMLReader.ReadToNextSibling("fn"))
                             {
+                                nIdx = -1;
                                 if (XMLReader.AttributeCount > 0)
                                 {
                                     string sIdx = XMLReader.GetAttribute("f_idx");
-                                    if (sIdx != null)
+                                    if ((sIdx != null) && !int.TryParse(sIdx, out nIdx))
                                     {
-                                        nIdx = int.Parse(sIdx);
+                                        nIdx = -1;
                                     }
                                 }
                                 sVal = XMLReader.ReadString();
@@ -556,7 +556,7 @@ namespace MIROLIX.TracerPlus.IO
                     }
                     else if(XMLReader.Name.Equals("sbys"))
                     {
-                        for(bNoRead = XMLReader.ReadToFollowing("sb"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("sb"))
+                        for(bNoRead = XMLReader.ReadToDescendant("sb"); bNoRead; bNoRead = XMLReader.ReadToNextSibling("sb"))
                         {
                             if(!bNoRead) break;
                             string sProfID = XMLReader.GetAttribute("prof_id");
