@@ -524,12 +524,11 @@ namespace MIROLIX.TracerPlus.IO
                             // until bTmp is false. The outer loop condition then re-evaluates
                             // ReadToNextSibling from wherever the reader is.
                             bTmp = XMLReader.ReadToDescendant("fn");
-                            // An fn with a missing or bad f_idx gets -1, like every other
-                            // attribute.
-                            int nIdx = -1;
                             for (; bTmp; bTmp = XMLReader.ReadToNextSibling("fn"))
                             {
-                                nIdx = -1;
+                                // An fn with a missing or bad f_idx gets -1, like every other
+                                // attribute.
+                                int nIdx = -1;
                                 if (XMLReader.AttributeCount > 0)
                                 {
                                     string sIdx = XMLReader.GetAttribute("f_idx");
