@@ -59,8 +59,7 @@ namespace MIROLIX.Helpers
                 if (DataGridView.Rows.Count == 0) return;
                 int progress = Convert.ToInt32(value);
                 // For example, 50 becomes 0.5.
-                float percentage = ((float)progress / 100.0f); // Need to convert to float before division; otherwise C# returns int which is 0 for anything but 100%.
-                SolidBrush cellBackground = new SolidBrush(cellStyle.BackColor);
+                float percentage = progress / 100.0f; // The float divisor keeps the division in float; an int division gives 0 for anything but 100%.
                 Brush textColorBrush = new SolidBrush(cellStyle.ForeColor);
                 Brush textProgress = new SolidBrush(Color.Black);
                 LinearGradientMode barStyle = LinearGradientMode.Horizontal;
@@ -99,7 +98,6 @@ namespace MIROLIX.Helpers
                         g.DrawString(progress.ToString() + "%", cellStyle.Font, textColorBrush, cellBounds.X + 6, cellBounds.Y + 4);
                     }
                 }
-                cellBackground.Dispose();
                 textColorBrush.Dispose();
                 textProgress.Dispose();
             }

@@ -100,17 +100,16 @@ namespace MIROLIX.Helpers
             // bindings are cleared whenever the control exists, so with a null pDataSource and
             // bClearOriginalBinding set the control is left unbound.
             Binding pBind = null;
-            Control pTargetControl = pControl;
 
-            if (pTargetControl != null)
+            if (pControl != null)
             {
                 if (bClearOriginalBinding)
                 {
-                    pTargetControl.DataBindings.Clear();
+                    pControl.DataBindings.Clear();
                 }
                 if (pDataSource != null)
                 {
-                    pBind = pTargetControl.DataBindings.Add(sControlProperty, pDataSource, sDataSourceProperty);
+                    pBind = pControl.DataBindings.Add(sControlProperty, pDataSource, sDataSourceProperty);
                 }
             }
             // OnPropertyChanged both ways: the source is written on every change to the control
@@ -141,16 +140,15 @@ namespace MIROLIX.Helpers
         {
             // Same as the overload above, but with caller-chosen update modes.
             Binding pBind = null;
-            Control pTargetControl = pControl;
-            if (pTargetControl != null)
+            if (pControl != null)
             {
                 if (bClearOriginalBinding)
                 {
-                    pTargetControl.DataBindings.Clear();
+                    pControl.DataBindings.Clear();
                 }
                 if (pDataSource != null)
                 {
-                    pBind = pTargetControl.DataBindings.Add(sControlProperty, pDataSource, sDataSourceProperty);
+                    pBind = pControl.DataBindings.Add(sControlProperty, pDataSource, sDataSourceProperty);
                 }
             }
             if (pBind != null)
@@ -443,25 +441,24 @@ namespace MIROLIX.Helpers
         public static Binding bindControlToListObjectFromObjectList(Control pControl, string sControlProperty, Object pDestDataSource, string sDataSourceProperty, object pObjectList, string sDisplayMember, string sValueMember, BindingContext ContextToBind, bool bClearOriginalBinding)
         {
             Binding pBind = null;
-            Control pTargetControl = pControl;
             // Null or non-ListControl targets return null before any binding is cleared or added.
-            if ((pTargetControl == null) || (!(pTargetControl is ListControl)))
+            if ((pControl == null) || (!(pControl is ListControl)))
             {
                 return null;
             }
 
             if (bClearOriginalBinding)
             {
-                pTargetControl.DataBindings.Clear();
+                pControl.DataBindings.Clear();
             }
-            (pTargetControl as ListControl).DisplayMember = sDisplayMember;
-            (pTargetControl as ListControl).ValueMember = sValueMember;
+            (pControl as ListControl).DisplayMember = sDisplayMember;
+            (pControl as ListControl).ValueMember = sValueMember;
             if (pObjectList != null)
             {
-                (pTargetControl as ListControl).DataSource = pObjectList;
+                (pControl as ListControl).DataSource = pObjectList;
             }
-            pTargetControl.BindingContext = ContextToBind;
-            pBind = pTargetControl.DataBindings.Add(sControlProperty, pDestDataSource, sDataSourceProperty);
+            pControl.BindingContext = ContextToBind;
+            pBind = pControl.DataBindings.Add(sControlProperty, pDestDataSource, sDataSourceProperty);
             if (pBind != null)
             {
                 pBind.DataSourceUpdateMode = DataSourceUpdateMode.OnPropertyChanged;
@@ -485,24 +482,23 @@ namespace MIROLIX.Helpers
         {
             // Same as above with caller-chosen update modes.
             Binding pBind = null;
-            Control pTargetControl = pControl;
-            if ((pTargetControl == null) || (!(pTargetControl is ListControl)))
+            if ((pControl == null) || (!(pControl is ListControl)))
             {
                 return null;
             }
 
             if (bClearOriginalBinding)
             {
-                pTargetControl.DataBindings.Clear();
+                pControl.DataBindings.Clear();
             }
-            (pTargetControl as ListControl).DisplayMember = sDisplayMember;
-            (pTargetControl as ListControl).ValueMember = sValueMember;
+            (pControl as ListControl).DisplayMember = sDisplayMember;
+            (pControl as ListControl).ValueMember = sValueMember;
             if (pObjectList != null)
             {
-                (pTargetControl as ListControl).DataSource = pObjectList;
+                (pControl as ListControl).DataSource = pObjectList;
             }
-            pTargetControl.BindingContext = ContextToBind;
-            pBind = pTargetControl.DataBindings.Add(sControlProperty, pDestDataSource, sDataSourceProperty);
+            pControl.BindingContext = ContextToBind;
+            pBind = pControl.DataBindings.Add(sControlProperty, pDestDataSource, sDataSourceProperty);
             if (pBind != null)
             {
                 pBind.DataSourceUpdateMode = pDataSourceUpdateMode;
@@ -551,8 +547,7 @@ namespace MIROLIX.Helpers
 
         public static void resetBindingsForControl(Control pControl)
         {
-            if ((pControl != null) &&
-                (pControl != null) && (pControl.DataBindings.Count > 0))
+            if ((pControl != null) && (pControl.DataBindings.Count > 0))
             {                
                 // Bindings are copied out first because Clear empties the collection being read.
                 // Re-adding each one makes it pull from its source again; a binding that fails to
