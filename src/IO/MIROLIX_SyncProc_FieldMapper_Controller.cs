@@ -203,14 +203,14 @@ namespace MIROLIX.IO
 				}
 				// Half the grid width, less a small margin.
 				comboSourceField.Width = (dataGrid.Width - 10) / 2;
-				foreach (DataColumn aColumn in SyncProcess.DataSet_Source.Columns)
+				foreach (DataColumn pColumn in SyncProcess.DataSet_Source.Columns)
 				{
 					// Columns flagged as non-mappable are left out of the choices; unflagged
 					// columns are included.
-					if (!aColumn.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_NONMAPPABLE) ||
-						(Boolean)aColumn.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_NONMAPPABLE] == false)
+					if (!pColumn.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_NONMAPPABLE) ||
+						(Boolean)pColumn.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_NONMAPPABLE] == false)
 					{
-						comboSourceField.Items.Add(aColumn);
+						comboSourceField.Items.Add(pColumn);
 					}
 				}
 				dataGrid.Columns.Add(comboSourceField);
@@ -242,12 +242,12 @@ namespace MIROLIX.IO
 					comboDestField.HeaderText = "TracerPlus Field";
 				}
 				comboDestField.Width = 200;
-				foreach (DataColumn aColumn in SyncProcess.DataSet_Dest.Columns)
+				foreach (DataColumn pColumn in SyncProcess.DataSet_Dest.Columns)
 				{
-					if (!aColumn.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_NONMAPPABLE) ||
-						(Boolean)aColumn.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_NONMAPPABLE] == false)
+					if (!pColumn.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_NONMAPPABLE) ||
+						(Boolean)pColumn.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_NONMAPPABLE] == false)
 					{
-						comboDestField.Items.Add(aColumn);
+						comboDestField.Items.Add(pColumn);
 					}
 				}
 				dataGrid.Columns.Add(comboDestField);

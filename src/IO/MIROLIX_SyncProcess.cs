@@ -93,7 +93,7 @@ namespace MIROLIX.IO
                 PropertyChanged( this , new PropertyChangedEventArgs( sPropertyName ) );
               }
           }
-        catch ( Exception e )
+        catch ( Exception )
           {
           }
       }
@@ -421,20 +421,20 @@ namespace MIROLIX.IO
               }
             else
               {
-              DataColumn pSourceField = null;
+              DataColumn pDestField = null;
               //Get the source field mapping that corresponds to the dest field
               if ( ( pFilter.FieldIndex - 1 >= 0 ) && ( pFilter.FieldIndex - 1 < this.FieldMappings.Count ) )
                 {
-                // Despite the variable name this is the destination field of the mapping row,
-                // which is then resolved back to its source column.
-                pSourceField = this.FieldMappings[ pFilter.FieldIndex - 1 ].DestField;
+                // The destination field of the mapping row, which is then resolved back to its
+                // source column.
+                pDestField = this.FieldMappings[ pFilter.FieldIndex - 1 ].DestField;
                 }
 
 
-              if ( pSourceField != null )
+              if ( pDestField != null )
                 {
                 // now get the source field matching the field mapping above
-                DataColumn pSourceColumn = this.getSourceFieldByDestinationMapping( pSourceField );
+                DataColumn pSourceColumn = this.getSourceFieldByDestinationMapping( pDestField );
                 this.DataSet_Source.applyDynamicDataFilter( pSourceColumn , pFilter.FilterValue , pFilter.ComparisonOperator , true );
                 }
               }
@@ -715,12 +715,12 @@ namespace MIROLIX.IO
         {
         // Rebinds each update field to the current column object with the same ordinal, so columns
         // recreated by the dataset are picked up.
-        for ( int i = this.DestUpdateFields.Count , i2 = 0 ; i2 < i ; i2++ )
+        for ( int nCount = this.DestUpdateFields.Count , i = 0 ; i < nCount ; i++ )
           {
-          MIROLIX_DataSetUpdateField pUpdate = this.DestUpdateFields[ i2 ];
+          MIROLIX_DataSetUpdateField pUpdate = this.DestUpdateFields[ i ];
           if ( ( pUpdate != null ) && ( pUpdate.DestinationField.Ordinal == pCol.Ordinal ) )
             {
-            this.DestUpdateFields[ i2 ].DestinationField = pCol ;
+            this.DestUpdateFields[ i ].DestinationField = pCol ;
             }
           }
         }

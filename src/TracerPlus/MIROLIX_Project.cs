@@ -480,18 +480,18 @@ namespace MIROLIX.TracerPlus
         public string getPath_ProjectFile()
         {
             // This one uses the project root path
-            string sProjectPathname1 =
+            string sProjectPath =
                 MIROLIX_GenHelper.MakeDirEndInSlash(MIROLIX_GenHelper.MakeDirEndInSlash(ProjectsRootPath) + Name);
             try
             {
-                Directory.CreateDirectory(sProjectPathname1);
+                Directory.CreateDirectory(sProjectPath);
             }
             catch
             {
                 MessageBox.Show("Invalid Project path");
                 return null;
             }
-            return sProjectPathname1;
+            return sProjectPath;
         }
 
         /// <summary>
@@ -501,12 +501,12 @@ namespace MIROLIX.TracerPlus
         public string getPath_ProjectFilesRoot()
         {
             // This one uses the project root path
-            string sProjectPathname1 =
+            string sProjectPath =
                 MIROLIX_GenHelper.MakeDirEndInSlash(MIROLIX_GenHelper.MakeDirEndInSlash(ProjectsRootPath) + Name);
-            string sProjectPathname2 =
-                MIROLIX_GenHelper.MakeDirEndInSlash(sProjectPathname1 + STR_FILESUBDIR_PROJECTFILES);
-            Directory.CreateDirectory(sProjectPathname2);
-            return sProjectPathname2;
+            string sProjectFilesPath =
+                MIROLIX_GenHelper.MakeDirEndInSlash(sProjectPath + STR_FILESUBDIR_PROJECTFILES);
+            Directory.CreateDirectory(sProjectFilesPath);
+            return sProjectFilesPath;
         }
 
         /// <summary>
@@ -514,12 +514,12 @@ namespace MIROLIX.TracerPlus
         /// </summary>
         public string getPath_ProjectFilesSystem()
         {
-            string sProjectPathname3 =
+            string sSystemInfoPath =
                 MIROLIX_GenHelper.MakeDirEndInSlash(getPath_ProjectFilesRoot() + STR_FILESUBDIR_DEPLOY_SYSTEMINFO);
-            string sProjectPathname4 =
-                MIROLIX_GenHelper.MakeDirEndInSlash(sProjectPathname3 + STR_FILESUBDIR_DEPLOY_SYSTEMINFO_SYSTEM);
-            Directory.CreateDirectory(sProjectPathname4);
-            return sProjectPathname4;
+            string sSystemPath =
+                MIROLIX_GenHelper.MakeDirEndInSlash(sSystemInfoPath + STR_FILESUBDIR_DEPLOY_SYSTEMINFO_SYSTEM);
+            Directory.CreateDirectory(sSystemPath);
+            return sSystemPath;
         }
 
         /// <summary>
@@ -527,12 +527,12 @@ namespace MIROLIX.TracerPlus
         /// </summary>
         public string getPath_ProjectFilesSkins()
         {
-            string sProjectPathname3 =
+            string sSystemInfoPath =
                 MIROLIX_GenHelper.MakeDirEndInSlash(getPath_ProjectFilesRoot() + STR_FILESUBDIR_DEPLOY_SYSTEMINFO);
-            string sProjectPathname4 =
-                MIROLIX_GenHelper.MakeDirEndInSlash(sProjectPathname3 + STR_FILESUBDIR_DEPLOY_SYSTEMINFO_SKINS);
-            Directory.CreateDirectory(sProjectPathname4);
-            return sProjectPathname4;
+            string sSkinsPath =
+                MIROLIX_GenHelper.MakeDirEndInSlash(sSystemInfoPath + STR_FILESUBDIR_DEPLOY_SYSTEMINFO_SKINS);
+            Directory.CreateDirectory(sSkinsPath);
+            return sSkinsPath;
         }
 
         /// <summary>
@@ -540,12 +540,12 @@ namespace MIROLIX.TracerPlus
         /// </summary>
         public string getPath_ProjectFilesPrinters()
         {
-            string sProjectPathname3 =
+            string sSystemInfoPath =
                 MIROLIX_GenHelper.MakeDirEndInSlash(getPath_ProjectFilesRoot() + STR_FILESUBDIR_DEPLOY_SYSTEMINFO);
-            string sProjectPathname4 =
-                MIROLIX_GenHelper.MakeDirEndInSlash(sProjectPathname3 + STR_FILESUBDIR_SYSTEMINFO_PRINTERS);
-            Directory.CreateDirectory(sProjectPathname4);
-            return sProjectPathname4;
+            string sPrintersPath =
+                MIROLIX_GenHelper.MakeDirEndInSlash(sSystemInfoPath + STR_FILESUBDIR_SYSTEMINFO_PRINTERS);
+            Directory.CreateDirectory(sPrintersPath);
+            return sPrintersPath;
         }
 
         #endregion
