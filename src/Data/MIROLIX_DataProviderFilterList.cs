@@ -72,7 +72,7 @@ namespace MIROLIX.Data
                 }
 
                 // type attribute gives us the provider type
-                m_eProviderType = (eMIROLIX_DataProviderType)MIROLIX_XmlHelper.AttributeAsMIROLIXEnum<eMIROLIX_DataProviderType>(xmlFilter, XML_ATTRIB_TYPE, typeof(eMIROLIX_DataProviderType), eMIROLIX_DataProviderType.Select);
+                m_eProviderType = MIROLIX_XmlHelper.AttributeAsMIROLIXEnum<eMIROLIX_DataProviderType>(xmlFilter, XML_ATTRIB_TYPE, typeof(eMIROLIX_DataProviderType), eMIROLIX_DataProviderType.Select);
 
                 // iterate through dsn nodes
                 MIROLIX_DSNFilter pDSNFilter;

@@ -1713,7 +1713,7 @@ namespace MIROLIX.Data
                     nTimesMerged++;
                     // Percent of source rows handled. For example, 3 merged of 12 gives (3 / 12) *
                     // 100 = 25. The value is cast to int for CurrentStep, so 2 of 3 reports 66.
-                    fPercentCompleted = ((float)nTimesMerged / (float)nTimesToMerge) * 100;
+                    fPercentCompleted = ((float)nTimesMerged / nTimesToMerge) * 100;
                     MIROLIX_Progress_EventArgs pArgs = new MIROLIX_Progress_EventArgs();
                     pArgs.ProgressMessage = "Merged: " + nTimesMerged.ToString() + " of " + nTimesToMerge + "";
                     pArgs.CurrentStep = (int)fPercentCompleted;
@@ -2063,7 +2063,6 @@ namespace MIROLIX.Data
             {
                 return "";
             }
-            string sDestination = "";
             bool bEncodeBinaryData = false;
             try
             {
@@ -2077,8 +2076,7 @@ namespace MIROLIX.Data
 
                 if (bEncodeBinaryData)
                 {
-                    sDestination = Convert.ToBase64String(baBinaryValue);
-                    return sDestination;
+                    return Convert.ToBase64String(baBinaryValue);
                 }
             }
             catch (Exception pEx)

@@ -184,9 +184,6 @@ namespace MIROLIX.Data
                     if (Password == null || Password == "")
                         return "";
 
-                    UTF8Encoding encoding = new UTF8Encoding();
-                    encoding.GetDecoder();
-
                     // get unencrypted into bytes...
                     byte[] abUnencrypted;
                     abUnencrypted = new System.Text.UnicodeEncoding().GetBytes(Password);

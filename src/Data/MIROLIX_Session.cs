@@ -216,7 +216,7 @@ namespace MIROLIX.Data
 				// The list is created on first use, so Fields is never null.
 				if (m_aFieldList == null)
 				{
-					m_aFieldList = new BindingList<MIROLIX_Field>(); ;
+					m_aFieldList = new BindingList<MIROLIX_Field>();
 				}
 				return m_aFieldList;
 			}
@@ -386,10 +386,8 @@ namespace MIROLIX.Data
 		/// </summary>
 		public void insertField(MIROLIX_Field pFieldToInsert, int nIndex)
 		{
-			int	nInsertAboveIndex = nIndex;
 			int nInsertAboveListIndex = nIndex;
 
-			if (nInsertAboveIndex < 0) { nInsertAboveIndex = 0; }
 			if (nInsertAboveListIndex < 0) { nInsertAboveListIndex = 0; }
 
 			Fields.Insert(nInsertAboveListIndex, pFieldToInsert);

@@ -228,9 +228,9 @@ namespace MIROLIX.IO
             pXmlDest.WriteStartElement(XML_ELE_MAPDESTINATION);
             pXmlDest.WriteAttributeString("columnname", this.DestField.ColumnName);
             pXmlDest.WriteAttributeString("columnordinal", this.DestField.Ordinal.ToString());
-            // The action is stored as its integer value; an int's hash code is the int itself, so
-            // for example Sum is written as its numeric value, not its name.
-            pXmlDest.WriteAttributeString("destfieldaction", ((int)this.DestFieldAction).GetHashCode().ToString());
+            // The action is stored as its integer value, so for example Sum is written as its
+            // numeric value, not its name.
+            pXmlDest.WriteAttributeString("destfieldaction", ((int)this.DestFieldAction).ToString());
             pXmlDest.WriteEndElement();
 
             pXmlDest.WriteEndElement();
@@ -343,7 +343,7 @@ namespace MIROLIX.IO
 
             // If destination column is found but source column null then destination column is not found.
 
-            return (bFoundDestColumn == true ? bFoundSrcColumn : false);
+            return (bFoundDestColumn && bFoundSrcColumn);
         }
 
         #endregion

@@ -149,7 +149,6 @@ namespace MIROLIX.TracerPlus.IO
                 // Move the display cursor up the list of databound items for the registered Form...
 
                 MIROLIX_SyncFieldMapping pMap = gridFieldMapper.SelectedRows[0].DataBoundItem as MIROLIX_SyncFieldMapping;
-                int iRowIndex = gridFieldMapper.SelectedRows[0].Index;
                 // The row is deselected before the move so that only the row at the returned index
                 // ends up selected. If the bound item is not a mapping, the row is left
                 // unselected.
@@ -210,7 +209,6 @@ namespace MIROLIX.TracerPlus.IO
                 // Move the display cursor down the list of databound items for the registered Form...
 
                 MIROLIX_SyncFieldMapping pMap = gridFieldMapper.SelectedRows[0].DataBoundItem as MIROLIX_SyncFieldMapping;
-                int iRowIndex = gridFieldMapper.SelectedRows[0].Index;
                 // Deselected before the move for the same reason as in the move-up handler.
                 gridFieldMapper.SelectedRows[0].Selected = false;
 
