@@ -103,12 +103,12 @@ namespace MIROLIX.TracerPlus.IO
                 }
                 if (bCompleted)
                 {
-                    string sExaminationSelect;
+                    string sRunning;
                     try
                     {
-                        sExaminationSelect = XMLReader.ReadString();
+                        sRunning = XMLReader.ReadString();
                         // Text that is not a boolean, or missing, gives Running = false.
-                        Running = bool.Parse(sExaminationSelect);
+                        Running = bool.Parse(sRunning);
                     }
                     catch
                     {

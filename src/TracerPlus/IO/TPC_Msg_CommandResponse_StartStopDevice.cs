@@ -102,12 +102,12 @@ namespace MIROLIX.TracerPlus.IO
                 }
                 if (bCompleted)
                 {
-                    string sExaminationSelect;
+                    string sSuccess;
                     try
                     {
-                        sExaminationSelect = XMLReader.ReadString();
+                        sSuccess = XMLReader.ReadString();
                         // Text that is missing or not a boolean is read as false.
-                        Success = bool.Parse(sExaminationSelect);
+                        Success = bool.Parse(sSuccess);
                     }
                     catch
                     {

@@ -231,14 +231,14 @@ namespace MIROLIX.TracerPlus.IO
 
                 #region syncfields
                 pWriter.WriteStartElement("flds");
-                foreach (DataColumn temp in this.SyncFields)
+                foreach (DataColumn pCol in this.SyncFields)
                 {
                     pWriter.WriteStartElement("fn");//using "fn" so we re-use the same element names as the other message
                     // f_idx is only written when the column carries the field-index extended
                     // property; columns created by processMessage never have it.
-                    if (temp.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX))
-                        pWriter.WriteAttributeString("f_idx", temp.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX].ToString());
-                    pWriter.WriteString(temp.ColumnName);
+                    if (pCol.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX))
+                        pWriter.WriteAttributeString("f_idx", pCol.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX].ToString());
+                    pWriter.WriteString(pCol.ColumnName);
                     pWriter.WriteEndElement();
                 }
                 pWriter.WriteEndElement();

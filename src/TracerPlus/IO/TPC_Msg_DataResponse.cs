@@ -126,16 +126,16 @@ namespace MIROLIX.TracerPlus.IO
 
                 #region fields
                 pWriter.WriteStartElement("flds");
-                foreach (DataColumn temp in this.SyncTable.Columns)
+                foreach (DataColumn pCol in this.SyncTable.Columns)
                 {                
                     // The field index and data type that addSyncField stored go out as the f_idx
                     // and dtype attributes that processMessage reads.
                     pWriter.WriteStartElement("fn");
-                    if (temp.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX))
-                        pWriter.WriteAttributeString("f_idx", temp.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX].ToString());
-                    if (temp.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE))
-                        pWriter.WriteAttributeString("dtype", Convert.ToInt32(temp.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE]).ToString());
-                    pWriter.WriteString(temp.ColumnName);
+                    if (pCol.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX))
+                        pWriter.WriteAttributeString("f_idx", pCol.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_FIELDINDEX].ToString());
+                    if (pCol.ExtendedProperties.Contains(MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE))
+                        pWriter.WriteAttributeString("dtype", Convert.ToInt32(pCol.ExtendedProperties[MIROLIX_DataSet.COL_EXTENDEDPROP_DATATYPE]).ToString());
+                    pWriter.WriteString(pCol.ColumnName);
                     pWriter.WriteEndElement();
                 }
 
@@ -193,10 +193,10 @@ namespace MIROLIX.TracerPlus.IO
                 if (bSuccess)//OPTS
                 {
                     // A missing or non-numeric data table type gives Session.
-                    string temp = XMLReader.ReadElementString("dttype");
+                    string dttype = XMLReader.ReadElementString("dttype");
                     try
                     {
-                        this.TPDataTableType = (eTPC_TPDataTableType)Convert.ToInt32(temp);
+                        this.TPDataTableType = (eTPC_TPDataTableType)Convert.ToInt32(dttype);
                     }
                     catch (Exception) { this.TPDataTableType = eTPC_TPDataTableType.Session; }
 
@@ -218,17 +218,17 @@ namespace MIROLIX.TracerPlus.IO
 
                     try
                     {
-                        string isReset = XMLReader.ReadElementString("rcnt_only");
+                        string rcntonly = XMLReader.ReadElementString("rcnt_only");
                         // Parsed with StringToBool and a default of false rather than
                         // Convert.ToBoolean, unlike the request.
-                        this.RecordCountOnly = MIROLIX_GenHelper.StringToBool(isReset, false);
+                        this.RecordCountOnly = MIROLIX_GenHelper.StringToBool(rcntonly, false);
                     }
                     catch (Exception) { this.RecordCountOnly = false; }
 
                     try
                     {
-                        string total = XMLReader.ReadElementString("ttlrecs");
-                        this.TotalRecords = Convert.ToInt32(total);
+                        string ttlrecs = XMLReader.ReadElementString("ttlrecs");
+                        this.TotalRecords = Convert.ToInt32(ttlrecs);
                     }
                     catch (Exception) { this.TotalRecords = 0; }
 
@@ -265,8 +265,7 @@ namespace MIROLIX.TracerPlus.IO
                             {
                                 // A non-numeric dtype or f_idx throws here, ends field parsing,
                                 // and makes processMessage return false.
-                                int x = int.Parse(sElFldContent);
-                                elFldContentDataType = (eMIROLIX_ColExtendedProps_TPDataTypes)x;
+                                elFldContentDataType = (eMIROLIX_ColExtendedProps_TPDataTypes)int.Parse(sElFldContent);
                             }
                             else 
                             {

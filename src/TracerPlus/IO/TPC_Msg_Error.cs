@@ -33,19 +33,19 @@ namespace MIROLIX.TracerPlus.IO
             bool bRV = false;
             try
             {
-                XmlWriter pErrorMsg = this._openAndWriteMsgPrefix();                
-                pErrorMsg.WriteStartElement("md");
+                XmlWriter pXmlWriter = this._openAndWriteMsgPrefix();                
+                pXmlWriter.WriteStartElement("md");
 
                 // An empty error text still produces an empty md element, keeping the shape the
                 // reader expects.
                 if (this.ErrorMessage.Length > 0)
                 {
-                    pErrorMsg.WriteElementString("comment", this.ErrorMessage);
+                    pXmlWriter.WriteElementString("comment", this.ErrorMessage);
                 }
 
-                pErrorMsg.WriteEndElement();
+                pXmlWriter.WriteEndElement();
 
-                this._writeMsgSuffixAndClose(pErrorMsg);                
+                this._writeMsgSuffixAndClose(pXmlWriter);                
                 base.createMessage();
                 bRV = true;
             }

@@ -110,7 +110,7 @@ namespace MIROLIX.TracerPlus.IO
 
         public override bool processMessage()
         {
-            TPC_Msg_Base pRespMsg = null;
+            TPC_Msg_Base pPendingMsg = null;
             bool bRV = false;
             string sErrMsg = "";
 
@@ -149,42 +149,42 @@ namespace MIROLIX.TracerPlus.IO
                             switch (this.PendingMsgID)
                             {
                                 case eTPC_MsgID.OK:
-                                { pRespMsg = new TPC_Msg_OK(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_OK(this.TPSyncClient); break; }
                                 case eTPC_MsgID.Error:
-                                { pRespMsg = new TPC_Msg_Error(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_Error(this.TPSyncClient); break; }
                                 case eTPC_MsgID.StatusRequest:
-                                { pRespMsg = new TPC_Msg_StatusRequest(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_StatusRequest(this.TPSyncClient); break; }
                                 case eTPC_MsgID.StatusResponse:
-                                { pRespMsg = new TPC_Msg_StatusResponse(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_StatusResponse(this.TPSyncClient); break; }
                                 case eTPC_MsgID.LoginRequest:
-                                    { pRespMsg = new TPC_Msg_LoginRequest(this.TPSyncClient); break; }
+                                    { pPendingMsg = new TPC_Msg_LoginRequest(this.TPSyncClient); break; }
                                 case eTPC_MsgID.LoginResponse:
-                                    { pRespMsg = new TPC_Msg_LoginResponse(this.TPSyncClient); break; }
+                                    { pPendingMsg = new TPC_Msg_LoginResponse(this.TPSyncClient); break; }
                                 case eTPC_MsgID.Logout:
-                                { pRespMsg = new TPC_Msg_Logout(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_Logout(this.TPSyncClient); break; }
                                 case eTPC_MsgID.Restart:
-                                { pRespMsg = new TPC_Msg_RestartServerRequest(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_RestartServerRequest(this.TPSyncClient); break; }
                                 case eTPC_MsgID.BeginSyncRequest:
-                                { pRespMsg = new TPC_Msg_SyncRequest(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_SyncRequest(this.TPSyncClient); break; }
                                 case eTPC_MsgID.BeginSyncResponse:
-                                { pRespMsg = new TPC_Msg_BeginSyncResponse(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_BeginSyncResponse(this.TPSyncClient); break; }
                                 case eTPC_MsgID.SyncComplete:
-                                { pRespMsg = new TPC_Msg_SyncComplete(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_SyncComplete(this.TPSyncClient); break; }
                                 case eTPC_MsgID.HeartBeat:
-                                    { pRespMsg = new TPC_Msg_HeartBeat(this.TPSyncClient); break; }
+                                    { pPendingMsg = new TPC_Msg_HeartBeat(this.TPSyncClient); break; }
 
                                 case eTPC_MsgID.CommandRequest:
-                                { pRespMsg = new TPC_Msg_CommandRequest(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_CommandRequest(this.TPSyncClient); break; }
                                 case eTPC_MsgID.DeviceListResponse:
-                                { pRespMsg = new TPC_Msg_CommandResponse_DeviceList(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_CommandResponse_DeviceList(this.TPSyncClient); break; }
                                 case eTPC_MsgID.VersionResponse:
-                                { pRespMsg = new TPC_Msg_CommandResponse_Version(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_CommandResponse_Version(this.TPSyncClient); break; }
                                 case eTPC_MsgID.DeviceStartStopResponse:
-                                { pRespMsg = new TPC_Msg_CommandResponse_StartStopDevice(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_CommandResponse_StartStopDevice(this.TPSyncClient); break; }
                                 case eTPC_MsgID.DeviceStatusResponse:
-                                { pRespMsg = new TPC_Msg_CommandResponse_DeviceStatus(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_CommandResponse_DeviceStatus(this.TPSyncClient); break; }
                                 case eTPC_MsgID.DeviceLastLoginMsgResponse:
-                                { pRespMsg = new TPC_Msg_CommandResponse_DeviceLastLoginMsg(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_CommandResponse_DeviceLastLoginMsg(this.TPSyncClient); break; }
 
                                 default:
                                 {
@@ -203,17 +203,17 @@ namespace MIROLIX.TracerPlus.IO
                                 // the invalid-header error path.
                                 { break; }
                                 case eTPC_MsgID.DeleteData:
-                                { pRespMsg = new TPC_Msg_DeleteData(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_DeleteData(this.TPSyncClient); break; }
                                 case eTPC_MsgID.HeartBeat: 
-                                { pRespMsg = new TPC_Msg_HeartBeat(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_HeartBeat(this.TPSyncClient); break; }
                                 case eTPC_MsgID.RequestData: 
-                                {pRespMsg = new TPC_Msg_DataRequest(this.TPSyncClient); break; } 
+                                {pPendingMsg = new TPC_Msg_DataRequest(this.TPSyncClient); break; } 
                                 case eTPC_MsgID.ResponseData: 
-                                { pRespMsg = new TPC_Msg_DataResponse(this.TPSyncClient); break; } 
+                                { pPendingMsg = new TPC_Msg_DataResponse(this.TPSyncClient); break; } 
                                 case eTPC_MsgID.DataRecords:
-                                {pRespMsg = new TPC_Msg_DataRecords(this.TPSyncClient); break;}
+                                {pPendingMsg = new TPC_Msg_DataRecords(this.TPSyncClient); break;}
                                 case eTPC_MsgID.SyncComplete: 
-                                { pRespMsg = new TPC_Msg_SyncComplete(this.TPSyncClient); break; }
+                                { pPendingMsg = new TPC_Msg_SyncComplete(this.TPSyncClient); break; }
                                 default:
                                 {
                                     break;
@@ -227,17 +227,17 @@ namespace MIROLIX.TracerPlus.IO
                         }
                 }
 
-                if (pRespMsg != null)
+                if (pPendingMsg != null)
                 {
                     // The length from the header tells the owner how many bytes of the next
                     // message body to read.
-                    pRespMsg.Length = this.PendingMsgLength;
-                    pRespMsg.EventLogger = this.EventLogger;
+                    pPendingMsg.Length = this.PendingMsgLength;
+                    pPendingMsg.EventLogger = this.EventLogger;
                     if (this.TPSyncClient != null)
                     {
                         // Only with an owner is the header accepted; without one the message fails
                         // even if the ID is known.
-                        this.TPSyncClient.NextExpectedMessage = pRespMsg;
+                        this.TPSyncClient.NextExpectedMessage = pPendingMsg;
                         bRV = true;
                     }
                 }

@@ -27,10 +27,10 @@ namespace MIROLIX.TracerPlus.IO
             bool bRV = false;
             try
             {
-                XmlWriter pLogoutMsg = this._openAndWriteMsgPrefix();
+                XmlWriter pXmlWriter = this._openAndWriteMsgPrefix();
                 // The element is closed and flushed before base.createMessage so Length counts the
                 // finished bytes.
-                this._writeMsgSuffixAndClose(pLogoutMsg);
+                this._writeMsgSuffixAndClose(pXmlWriter);
                 base.createMessage();
                 bRV = true;
             }

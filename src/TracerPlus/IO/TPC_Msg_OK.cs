@@ -28,8 +28,8 @@ namespace MIROLIX.TracerPlus.IO
             bool bRV = false;
             try
             {
-                XmlWriter pLogoutMsg = this._openAndWriteMsgPrefix();
-                this._writeMsgSuffixAndClose(pLogoutMsg);
+                XmlWriter pXmlWriter = this._openAndWriteMsgPrefix();
+                this._writeMsgSuffixAndClose(pXmlWriter);
                 // Length is taken after the suffix is flushed so it covers the whole message.
                 base.createMessage();
                 bRV = true;

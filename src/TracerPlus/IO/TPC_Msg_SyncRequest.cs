@@ -538,15 +538,15 @@ namespace MIROLIX.TracerPlus.IO
                                     }
                                 }
                                 sVal = XMLReader.ReadString();
-                                MIROLIX_SyncOverrideField pVitals = new MIROLIX_SyncOverrideField();
-                                pVitals.SyncProfileId = nProfID;
-                                pVitals.SyncProcessId = nProcID;
+                                MIROLIX_SyncOverrideField pOverride = new MIROLIX_SyncOverrideField();
+                                pOverride.SyncProfileId = nProfID;
+                                pOverride.SyncProcessId = nProcID;
                                 // This assumes the SyncField of a new MIROLIX_SyncOverrideField is
                                 // already created.
-                                pVitals.SyncField.FieldIndex = nIdx;
-                                pVitals.SyncField.Name = sVal;
+                                pOverride.SyncField.FieldIndex = nIdx;
+                                pOverride.SyncField.Name = sVal;
 
-                                this.SyncFieldOverrides.Add(pVitals);
+                                this.SyncFieldOverrides.Add(pOverride);
                             }
                         }
                         XMLReader.Read();		// Clear that last node
