@@ -255,9 +255,7 @@ namespace MIROLIX.Data
 
                 pResponse.createMessage();
 
-                int index = -1;
                 int nRecordsSent = 0;
-                int nTotalSent = 0;
 
                 if (sendData(pResponse))
                 {
@@ -279,7 +277,6 @@ namespace MIROLIX.Data
 
                     foreach (DataRow pRow in m_pDataSet.Rows)
                     {
-                        index += 1;
                         if (pRow != null)
                         {
                             pDataMsg.addRow(pRow);
@@ -302,8 +299,6 @@ namespace MIROLIX.Data
                                 if (!bSuccessful)
                                     break;
 
-                                nTotalSent += nRecordsSent;
-
                                 // Clear things for the next batch
                                 nRecordsSent = 0;
                                 pDataMsg.DataRows.Clear();
@@ -321,8 +316,6 @@ namespace MIROLIX.Data
 
                         if (bSuccessful)
                         {
-                            nTotalSent += pDataMsg.RecordsInMessage;
-
                             pReceived = getNextMessageFromStream();
                             // make sure we get an OK
                             bSuccessful = (pReceived != null && (pReceived.MessageID == eTPC_MsgID.OK || pReceived.MessageID == eTPC_MsgID.SyncComplete));
@@ -454,9 +447,7 @@ namespace MIROLIX.Data
 
 				pResponse.createMessage();
 
-				int index = -1;
 				int nRecordsSent = 0;
-                int nTotalSent = 0;
 
 				if (sendData(pResponse))
 				{
@@ -480,7 +471,6 @@ namespace MIROLIX.Data
 					// equal to the row count or trailing rows are lost.
 					foreach (DataRow pRow in pTableToSend.Rows)
 					{
-						index += 1;
 						if (pRow != null)
 						{
 							pDataMsg.addRow(pRow);
@@ -500,9 +490,6 @@ namespace MIROLIX.Data
 
                                 if (!bSuccessful)
                                     break;
-
-                                // Update the total sent
-                                nTotalSent += nRecordsSent;
 
 								// Clear things for the next batch
 								nRecordsSent = 0;
@@ -829,7 +816,7 @@ namespace MIROLIX.Data
         /// <summary>
         /// Default port for the local server, used unless Port is set before login.
         /// </summary>
-        private int							    m_nPort = 4405;
+        private int							    m_nPort = MIROLIX_SyncServer.INT_DEFAULT_PORT;
         private bool                            m_bLastLoginResult = false;
         private String                          m_sLastLoginResult = "";
 

@@ -473,7 +473,7 @@ namespace MIROLIX.Net
                 EndPoint pRemoteEndPoint = pClientToDisconnect.Client.RemoteEndPoint;
                 pClientToDisconnect.Close();
             
-                this.EventLogger.logMessage("Client disconnected: " + IPAddress.Parse(((IPEndPoint)pRemoteEndPoint).Address.ToString()), eMIROLIX_SSLoggingLevel.Normal);
+                this.EventLogger.logMessage("Client disconnected: " + ((IPEndPoint)pRemoteEndPoint).Address, eMIROLIX_SSLoggingLevel.Normal);
             }
             catch (Exception pSSException)
             {
@@ -627,10 +627,10 @@ namespace MIROLIX.Net
                 UTF8Encoding pEncoder = new UTF8Encoding();
                 // Decoding only the first nDataLen bytes keeps the unused tail of the 4096-byte
                 // buffer out of the log.
-                String sTest = pEncoder.GetString(pData, 0, nDataLen);
+                String sRawData = pEncoder.GetString(pData, 0, nDataLen);
                 
                 this.EventLogger.logMessage("**Received Raw Data:", eMIROLIX_SSLoggingLevel.Debug);
-                this.EventLogger.logMessage(sTest, eMIROLIX_SSLoggingLevel.Debug);
+                this.EventLogger.logMessage(sRawData, eMIROLIX_SSLoggingLevel.Debug);
                 
             }
             catch (Exception pSSException)

@@ -147,8 +147,8 @@ namespace MIROLIX.TracerPlus.IO
 
                 // This stream wraps the caller's array without copying, so changing the array
                 // afterwards changes the message.
-                MemoryStream pStr = new MemoryStream(pXMLRawMessage, 0, nDataLen);
-                return this.load(pStr);
+                MemoryStream pStream = new MemoryStream(pXMLRawMessage, 0, nDataLen);
+                return this.load(pStream);
             }
             catch (Exception pSSException)
             {
@@ -280,12 +280,10 @@ namespace MIROLIX.TracerPlus.IO
 
             // ToArray copies the whole stream regardless of Position, so the result is the full
             // message even after reads.
-            byte[] pStrABytes = this.RawStreamData.ToArray();
+            byte[] pMessageBytes = this.RawStreamData.ToArray();
             UTF8Encoding pEncoder = new UTF8Encoding();
 
-            string sRV = pEncoder.GetString(pStrABytes);
-            
-            return sRV;
+            return pEncoder.GetString(pMessageBytes);
         }
 
       #endregion
