@@ -284,9 +284,8 @@ namespace MIROLIX.TracerPlus.IO
 
                 #endregion //filters
 
-                // Despite the label, this closes "md": "opts" was never closed explicitly, so flds
-                // and the optional sections end up nested inside opts, and the writer closes any
-                // open element in _writeMsgSuffixAndClose.
+                // "opts" is closed only here, so flds and the optional sections are nested inside
+                // it; "md" is closed next and "msg" in _writeMsgSuffixAndClose.
                 pWriter.WriteEndElement();//end opts
 
                 //end the message
